@@ -8,15 +8,11 @@ using AlgoBase;
 using AlgoFoundation;
 using AlgoPhy;
 using AlgoUartDesignNxpLpc55S69;
-using DataIO.Viper.DriverInterface.Driver.Communication;
-using DataIO.Viper.DriverInterface.Driver.Communication.Helper;
 using ViperExceptions;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
-using AlgoFoundation.Utilities;
 using AlgoPhy.FpgaDesign;
-using AlgoUartDesignNxpLpc55S69.UartCommands;
 
 namespace AlgoNxpLPC55S69
 {
@@ -27,11 +23,11 @@ namespace AlgoNxpLPC55S69
             "It will enable or disable the BlankCheck and/or Erase operation", typeof(JobBceProcessLPC))]
         public Enum JobBceProcessEnum { get; set; }
 
-        [Configurable("Read and Log Device data", ConfigurationAccess.ReadWrite,
+        [Configurable("Read and Log Device data", ConfigurationAccess.ReadWriteAccess,
             "Enable/Disable Read and Log Device data. The following data will be logged System Device ID, Device Mask Revision, Bootloader Version, Protocol Version, Flash Size.")]
         public bool ReadAndLog { get; set; }
 
-        [Configurable("Smallest Possible amount of bytes that can be programmed", ConfigurationAccess.Read,
+        [Configurable("Smallest Possible amount of bytes that can be programmed", ConfigurationAccess.ReadOnly,
             "Can be as small a one Byte.")]
         public long PageSize { get; set; }
 
@@ -72,7 +68,7 @@ namespace AlgoNxpLPC55S69
             DeviceMenuName = "LPC55S69";
             DevicePackage = "HLQFP100";
             AdapterListString = "140111";
-            IoVoltageLevels = VoltageLevels.Support1p8V;
+            IoVoltageLevels = VoltageLevels.V18;
 
             PartNamesString = "LPC55S69JBD100";
 

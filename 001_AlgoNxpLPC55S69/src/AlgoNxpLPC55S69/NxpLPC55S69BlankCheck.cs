@@ -4,7 +4,6 @@ using DataIO.Viper.DriverInterface.Driver;
 using DataIO.Logger;
 using ViperExceptions;
 using AlgoFoundation;
-using AlgoFoundation.Utilities;
 using AlgoPhy;
 
 namespace AlgoNxpLPC55S69

@@ -75,7 +75,11 @@ namespace AlgoNxpLPC55S69
         Info = (short)DebugColorCodes.LIGHT_BLUE,
         Warning = (short)DebugColorCodes.YELLOW,
         Error = (short)DebugColorCodes.LIGHT_RED,
-        Critical = (short)DebugColorCodes.RED
+        Critical = (short)DebugColorCodes.RED,
+        Mandatory = (short)DebugColorCodes.MAGENTA,
+        Tracing = (short)DebugColorCodes.CYAN,
+        Debugging = (short)DebugColorCodes.LIGHT_CYAN,
+        Verbose = (short)DebugColorCodes.LIGHT_MAGENTA
     }
     
     /// <summary>
@@ -116,5 +120,10 @@ namespace AlgoNxpLPC55S69
     {
         [Description("Data Programming and Verify ")]
         DataProgrammingVerify = 0,
+
+        WriteKeysOnly = 3,
+
+        // The secure algorithm's SecureProgrammingVerify job.
+        WriteKeysAndData = 4,
     }
 }

@@ -237,7 +237,7 @@ namespace AlgoNxpLPC55S69
         {
             var resp = 1;
             var cmdWP = new ISPWriteMemory(data.Packetizer, null, false);
-            var pageWritten = cmdWP.Execute(dataBuffer, addr, 512, memId: 0);
+            var pageWritten = cmdWP.Execute(dataBuffer, addr, 512, memoryId: 0);
             if (pageWritten)
             {
                 var vals = cmdWP.GetResponseValues();

@@ -4,8 +4,8 @@ using System.Reflection;
 using AlgoFoundation;
 using AlgoPhy;
 using AlgoUartDesignNxpLpc55S69;
-using AlbeRo.Viper.DriverInterface.Driver;
-using AlbeRo.Logger;
+using DataIO.Viper.DriverInterface.Driver;
+using DataIO.Logger;
 using ViperExceptions;
 
 namespace AlgoNxpLPC55S69
@@ -70,7 +70,7 @@ namespace AlgoNxpLPC55S69
 
             // A failed ping is the only fatal case here; every later GetProperty failure is only
             // logged, so Run continues to the next property.
-            if (_data.Packetizer.Ping(3, 200) != (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+            if (_data.Packetizer.Ping(3, 200) != (int) ISPProtocol.GenericStatus.kStatus_Success)
             {
                 throw new ViperException(ErrorCodes.Phy, string.Format("DUT{0}: Error while sending Ping to device",
                     _params.DutId));
@@ -130,7 +130,7 @@ namespace AlgoNxpLPC55S69
             // is stored as the system ID.
             if (responseValues.Count == 3)
             {
-                if (responseValues[0] == (uint) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+                if (responseValues[0] == (uint) ISPProtocol.GenericStatus.kStatus_Success)
                 {
                     NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Debug,
                         string.Format("DUT{0} - Device ID: 0x{1:X}.", _params.DutId, responseValues[1]));

@@ -57,7 +57,7 @@ namespace AlgoNxpLPC55S69
             // pulls the data into dataSlice.Data.
             var cmd = new ReadMemory(_data.Packetizer, _param.AlgoUartDesignNxpLpc55S69);
             
-            if (!cmd.Execute(_startOffset, byteCount, memId: 0))
+            if (!cmd.Execute(_startOffset, byteCount, memoryId: 0))
             {
                 throw new ViperException(ErrorCodes.NxpLPC55S69ReadOpInvalidSlices, $"DUT{_param.DutId}: Error - Failed ReadMemory execution.");
             }

@@ -35,7 +35,7 @@ namespace AlgoNxpLPC55S69
             var xx = (int)(slice.NumberOfSlices * _currentRegion.SliceSizeBytes);
 
             var cmd = new VerifyMemory(_data.Packetizer, _param.AlgoUartDesignNxpLpc55S69);
-            if (!cmd.Execute(_startOffset, (uint)xx, memId: 0))
+            if (!cmd.Execute(_startOffset, (uint)xx, memoryId: 0))
             {
                 throw new ViperException(ErrorCodes.NxpLPC55S69VerifyOpInvalidSlices, $"DUT{_param.DutId}: Error - Failed VerifyMemory execution.");
             }

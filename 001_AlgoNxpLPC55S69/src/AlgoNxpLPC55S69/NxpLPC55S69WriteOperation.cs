@@ -42,7 +42,7 @@ namespace AlgoNxpLPC55S69
             // Passing true and the UART design lets the write stream the slice data through the
             // programmer code.
             var cmd = new ISPWriteMemory(_data.Packetizer, _param.AlgoUartDesignNxpLpc55S69, true);
-            if (!cmd.Execute(slice.Data, _startOffset, (uint)xx, memId: 0))
+            if (!cmd.Execute(slice.Data, _startOffset, (uint)xx, memoryId: 0))
             {
                 throw new ViperException(ErrorCodes.FileReadDataLengthInvalid, $"DUT{_param.DutId}: Error - Failed WriteMemory execution.");
 

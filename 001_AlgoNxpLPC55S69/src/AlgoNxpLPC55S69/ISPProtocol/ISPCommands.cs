@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System;
 using System.Runtime.InteropServices;
 using AlgoPhy;
-using AlbeRo.Logger;
+using DataIO.Logger;
 
 namespace AlgoNxpLPC55S69.ISPProtocol
 {
@@ -21,7 +21,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         public GetPropertyResponsePacket()
         {
             commandPacket = new CommandPacket();
-            status = (uint)NxpLPC55S69Helper.NxpStatuses.kStatus_Fail;
+            status = (uint)GenericStatus.kStatus_Fail;
             // Ten slots cover the values copied in SendTo; a reply whose parameter count is above
             // 11 would index past the end.
             propertyValue = new uint[10];
@@ -151,7 +151,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             // The status is added before it is checked, so a failing device status still appears
             // as the first response value.
             m_responseValues.Add(packet.status);
-            if (packet.status != (uint) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+            if (packet.status != (uint) GenericStatus.kStatus_Success)
             {
                 return false;
             }
@@ -171,16 +171,16 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         //Check if given ID is valid memory Id, returns true/false
         public virtual bool ValidateMemoryId(uint memId)
         {
-            if (memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryInternal
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryInternalQspiFlash
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryQspiFlash
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemorySemcNor
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryFlexSpiNor
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryLpcSpifi
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryInternalSram
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemorySdCard
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryMmcCard
-                || memId == (uint) NxpLPC55S69Helper.BootloaderMemTypes.kMemoryInternalSRAM)
+            if (memId == (uint) BlMemoryID.kMemoryInternal
+                || memId == (uint) BlMemoryID.kMemoryQuadSpi0
+                || memId == (uint) BlMemoryID.kMemoryQuadSpi0
+                || memId == (uint) BlMemoryID.kMemorySemcNor
+                || memId == (uint) BlMemoryID.kMemoryFlexSpiNor
+                || memId == (uint) BlMemoryID.kMemorySpifiNor
+                || memId == (uint) BlMemoryID.kMemoryInternal
+                || memId == (uint) BlMemoryID.kMemorySDCard
+                || memId == (uint) BlMemoryID.kMemoryMMCCard
+                || memId == (uint) BlMemoryID.kMemoryInternal)
             {
                 return true;
             }
@@ -321,7 +321,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             //Send command packet
             int status = Packetizer.writePacket(buffer, bufferLength, PacketType.kPacketType_Command);
-            if (status != (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+            if (status != (int) GenericStatus.kStatus_Success)
             {
                 NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Error,
                     string.Format("Error during write Packet: {0}.", status));
@@ -331,7 +331,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             //Read response back
             status = Packetizer.readPacket(out bytes, ref bytesRead, PacketType.kPacketType_Command);
-            if (status != (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+            if (status != (int) GenericStatus.kStatus_Success)
             {
                 NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Error,
                     string.Format("Error during read Packet: {0}.", status));
@@ -347,7 +347,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                         bytesRead, bytes.Length, response.Length));
                 Logger.Error("DUT{0} - Error: No. of bytes read {1} is greater then expected {2} or destination buffer {3}.",
                     Packetizer.DutId, bytesRead, bytes.Length, response.Length);
-                status = (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Fail;
+                status = (int) GenericStatus.kStatus_Fail;
             }
             else
             {
@@ -391,7 +391,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             byte[] responseBuffer = new byte[12];
 
             //Send command packet and get back response. Command packet is sent and response read back.
-            if (CmdPacket.sendCommandGetResponse(ref responseBuffer) == (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+            if (CmdPacket.sendCommandGetResponse(ref responseBuffer) == (int) GenericStatus.kStatus_Success)
             {
                 GenericResponsePacket genRespPacket = new GenericResponsePacket();
                 if (GenerateGenRespPacket(ref genRespPacket, responseBuffer))
@@ -496,7 +496,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             //Send command packet and get back response. Command packet is sent and response read back.
             if (CmdPacket.sendCommandGetResponse(ref responseBuffer) ==
-                (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+                (int) GenericStatus.kStatus_Success)
             {
                 //Translate the response into GetProperty Response packet structure
                 GetPropertyResponsePacket getPropertyResponsePkt = new GetPropertyResponsePacket();
@@ -536,7 +536,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             }
 
             m_responseValues.Add(packet.status);
-            if (packet.status != (uint) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+            if (packet.status != (uint) GenericStatus.kStatus_Success)
             {
                 NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Error,
                     string.Format("Error: Execution failed with code {0}", packet.status));
@@ -796,7 +796,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             //Send command packet and get back response. Command packet is sent and response read back.
             if (CmdPacket.sendCommandGetResponse(ref responseBuffer) ==
-                (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+                (int) GenericStatus.kStatus_Success)
             {
                 GenericResponsePacket genRespPacket = new GenericResponsePacket();
                 if (GenerateGenRespPacket(ref genRespPacket, responseBuffer))
@@ -882,7 +882,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             //Send command packet and get back response. Command packet is sent and response read back.
             if (CmdPacket.sendCommandGetResponse(ref responseBuffer) ==
-                (int) NxpLPC55S69Helper.NxpStatuses.kStatus_Success)
+                (int) GenericStatus.kStatus_Success)
             {
                 GenericResponsePacket genRespPacket = new GenericResponsePacket();
                 if (GenerateGenRespPacket(ref genRespPacket, responseBuffer))

@@ -69,7 +69,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         {
             var status = false;
 
-            var resp = new byte[NxpLPC55S69GenRespPacket.kResponseSizeInBytes];
+            var resp = new byte[IspProtocolConstants.GenericResponsePacketSize];
 
             var val = CmdPacket.sendCommandGetResponse(ref resp);
             if (val == 0)

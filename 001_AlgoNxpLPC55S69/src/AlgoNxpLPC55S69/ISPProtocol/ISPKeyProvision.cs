@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 
-using AlbeRo.Alg.UartDesign;
 
 using System.Linq;
 
@@ -102,13 +101,13 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 {
                     case CmdKeyProvOps.kKeyProvisioning_Operation_Enroll:
                         CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_KeyProvisioning,
-                            (byte)ISPCmdPacket.CmdPacketFlags.kCmdFlags_None, (UInt32)KeyOperation);
+                            (byte)CmdPacketFlags.kCommandFlag_None, (UInt32)KeyOperation);
                         CmdPacket.Packetizer = Packetizer;
                         break;
 
                     case CmdKeyProvOps.kKeyProvisioning_Operation_SetIntrinsicKey:
                         CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_KeyProvisioning,
-                            (byte)ISPCmdPacket.CmdPacketFlags.kCmdFlags_None, (UInt32)KeyOperation, KeyType, KeySize);
+                            (byte)CmdPacketFlags.kCommandFlag_None, (UInt32)KeyOperation, KeyType, KeySize);
                         CmdPacket.Packetizer = Packetizer;
                         break;
 
@@ -118,7 +117,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                         // parameter, and this overload never changes it, so the value left by the
                         // last data Init is what gets sent (0 after construction).
                         CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_KeyProvisioning,
-                            (byte)ISPCmdPacket.CmdPacketFlags.kCmdFlags_None, (UInt32)KeyOperation, MemoryIdOrIndex);
+                            (byte)CmdPacketFlags.kCommandFlag_None, (UInt32)KeyOperation, MemoryIdOrIndex);
                         CmdPacket.Packetizer = Packetizer;
                         break;
 
@@ -162,7 +161,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
                 // The data phase flag tells the device to expect ByteCount bytes after it answers
                 // this command.
-                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_KeyProvisioning, (byte)ISPCmdPacket.CmdPacketFlags.kCmdFlags_HasDataPhase,
+                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_KeyProvisioning, (byte)CmdPacketFlags.kCommandFlag_HasDataPhase,
 					(UInt32)KeyOperation, KeyType, ByteCount);
                 CmdPacket.Packetizer = Packetizer;
 
@@ -187,7 +186,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 // Create response values
                 m_responseValues = new List<uint>();
 
-                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_KeyProvisioning, (byte)ISPCmdPacket.CmdPacketFlags.kCmdFlags_None,
+                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_KeyProvisioning, (byte)CmdPacketFlags.kCommandFlag_None,
                     (UInt32)KeyOperation);
                 CmdPacket.Packetizer = Packetizer;
 
@@ -318,7 +317,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         /// </summary>
         protected bool ProcessKeyResponse(KeyProvisioningResponsePacket packet)
         {
-			if (packet.commandPacket.commandTag == (byte)CmdTAGs.kCommandTag_GenericReseponse)
+			if (packet.commandPacket.commandTag == (byte)CmdTAGs.kCommandTag_GenericResponse)
 			{
 				return false;
 			}
@@ -382,7 +381,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                         // returning, so later commands start from a known state.
                         CmdPacket.Packetizer.finalize();
                         CmdPacket.Packetizer.sync();
-                        return (int)CmdStatusValues.kStatus_InvalidArgument;
+                        return (int)GenericStatus.kStatus_InvalidArgument;
                     }
 
                     // A zero-length data packet is the sender's abort signal. The loop stops, and
@@ -418,7 +417,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             if (readStatus != 0)
             {
                 // A failed response read replaces any earlier status, even an abort status.
-                status = (int)CmdStatusValues.kStatus_InvalidArgument;
+                status = (int)GenericStatus.kStatus_InvalidArgument;
             }
 			System.Buffer.BlockCopy(packetBuffer, 0, resp, 0, (int)readCnt);
 

@@ -266,7 +266,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             byte expectedPacketType = (byte)FramingPacketConstants.kFramingPacketType_Command;
 
             // Any packet type other than Command expects a Data frame.
-            if (packetType != PacketType.Command)
+            if (packetType != PacketType.kPacketType_Command)
             {
                 expectedPacketType = (byte)FramingPacketConstants.kFramingPacketType_Data;
             }
@@ -417,7 +417,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             // send the start byte and packet type"
             buffer[0] = (byte)FramingPacketConstants.kFramingPacketStartByte;
-            buffer[1] = (byte)(packetType == PacketType.Command
+            buffer[1] = (byte)(packetType == PacketType.kPacketType_Command
                                   ? (byte)FramingPacketConstants.kFramingPacketType_Command
                                   : (byte)FramingPacketConstants.kFramingPacketType_Data);
 

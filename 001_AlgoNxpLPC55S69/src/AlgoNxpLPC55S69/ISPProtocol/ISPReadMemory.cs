@@ -43,7 +43,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                     // amount read. If host sends lesser bytes, then the rest of the
                     // packet buffer will not be filled.
                     status = CmdPacket.Packetizer.readPacket(out packet, ref dataSize, PacketType.kPacketType_Data);
-                    if (status != (int)MBStatus.kStatus_Success)
+                    if (status != (int)GenericStatus.kStatus_Success)
                     {
                         ISPCommands.Logger.Error("DUT{0} - Read data packet error. Sending ACK.", Packetizer.DutId);
                         CmdPacket.Packetizer.finalize();
@@ -79,7 +79,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             // receiving final response
             dataSize = 1024;
             int readPacket = CmdPacket.Packetizer.readPacket(out packet, ref dataSize, PacketType.kPacketType_Command);
-            if (readPacket != (int)MBStatus.kStatus_Success)
+            if (readPacket != (int)GenericStatus.kStatus_Success)
             {
                 status = 1;
             }
@@ -135,7 +135,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         {
             var status = false;
 
-            var resp = new byte[NxpLPC55S69GenRespPacket.kResponseSizeInBytes];
+            var resp = new byte[IspProtocolConstants.GenericResponsePacketSize];
 
             var val = CmdPacket.sendCommandGetResponse(ref resp);
             if (val == 0)
@@ -186,11 +186,11 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             {
                 NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Error,
                     $"Error: expected kCommandTag_ReadMemoryResponse (0x{(byte)CmdTAGs.kCommandTag_ReadMemoryResponse:x}), received 0x{packet.commandPacket.commandTag:x}");
-                AlgoNxpLPC55S69.ISPProtocol.ISPCommands.Logger.Error("DUT{0} - Error: expected kCommandTag_ReadMemoryResponse (0x{1:x}), received 0x{2:x}", this.Packetizer.DutId, (byte)CmdTAGs.kCommandTag_ReadMemoryResponse, packet.commandPacket.commandTag);
+                ISPCommands.Logger.Error("DUT{0} - Error: expected kCommandTag_ReadMemoryResponse (0x{1:x}), received 0x{2:x}", this.Packetizer.DutId, (byte)CmdTAGs.kCommandTag_ReadMemoryResponse, packet.commandPacket.commandTag);
                 status = false;
             }
 
-            if (packet.status != (uint)MBStatus.kStatus_Success)
+            if (packet.status != (uint)GenericStatus.kStatus_Success)
             {
                 if (m_responseValues.Any())
                 {
@@ -289,7 +289,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         {
             var status = false;
 
-            var resp = new byte[NxpLPC55S69GenRespPacket.kResponseSizeInBytes];
+            var resp = new byte[IspProtocolConstants.GenericResponsePacketSize];
 
             var val = CmdPacket.sendCommandGetResponse(ref resp);
             if (val == 0)
@@ -363,7 +363,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         {
             var status = false;
 
-            var resp = new byte[NxpLPC55S69GenRespPacket.kResponseSizeInBytes];
+            var resp = new byte[IspProtocolConstants.GenericResponsePacketSize];
 
             var val = CmdPacket.sendCommandGetResponse(ref resp);
             if (val == 0)

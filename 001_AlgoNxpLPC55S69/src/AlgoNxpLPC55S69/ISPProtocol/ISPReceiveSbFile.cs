@@ -27,7 +27,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 Data = new byte[ByteCount];
                 Buffer.BlockCopy(data, 0, Data, 0, (int)ByteCount);
                 m_responseValues = new List<uint>();
-                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_ReceiveSbFile, (byte)ISPCommandFlags.kCommandFlag_HasDataPhase, ByteCount);
+                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_ReceiveSbFile, (byte)CmdPacketFlags.kCommandFlag_HasDataPhase, ByteCount);
                 CmdPacket.Packetizer = Packetizer;
                 status = true;
             }

@@ -29,7 +29,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 Buffer.BlockCopy(data, 0, Data, 0, (int)ByteCount);
                 MemoryIdOrIndex = memoryId;
                 m_responseValues = new List<uint>();
-                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_WriteMemory, (byte)ISPCommandFlags.kCommandFlag_HasDataPhase, StartAddress, ByteCount, MemoryIdOrIndex);
+                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_WriteMemory, (byte)CmdPacketFlags.kCommandFlag_HasDataPhase, StartAddress, ByteCount, MemoryIdOrIndex);
                 CmdPacket.Packetizer = Packetizer;
                 status = true;
             }

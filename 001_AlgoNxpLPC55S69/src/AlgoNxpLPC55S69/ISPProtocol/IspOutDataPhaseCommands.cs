@@ -44,7 +44,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         public override bool SendTo()
         {
             var status = false;
-            var resp = new byte[NxpLPC55S69GenRespPacket.kResponseSizeInBytes];
+            var resp = new byte[IspProtocolConstants.GenericResponsePacketSize];
 
             var val = CmdPacket.sendCommandGetResponse(ref resp);
             if (val == 0)
@@ -96,7 +96,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
         public int SendDataPackets(ref byte[] response, byte[] data, int count, int packetSize, bool hasResponse)
         {
-            int status = (int)MBStatus.kStatus_Success;
+            int status = (int)GenericStatus.kStatus_Success;
 
             if (packetSize == 0 || count == 0)
             {
@@ -126,10 +126,10 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                     int writeStatus = Packetizer.writePacket(fullPacket, curentByteToFill, PacketType.kPacketType_Data);
 
                     // Check the return status
-                    if (writeStatus != (int)MBStatus.kStatus_Success)
+                    if (writeStatus != (int)GenericStatus.kStatus_Success)
                     {
                         NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Error, $"Error : Data phase write aborted by status 0x{writeStatus}");
-                        AlgoNxpLPC55S69.ISPProtocol.ISPCommands.Logger.Error("DUT{0} - Error : Data phase write aborted by status 0x{1}", this.Packetizer.DutId, writeStatus);
+                        ISPCommands.Logger.Error("DUT{0} - Error : Data phase write aborted by status 0x{1}", this.Packetizer.DutId, writeStatus);
 
                         // Status 10002 gets an extra hint that the target may have jumped or
                         // reset.
@@ -151,18 +151,18 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 {
                     // The final response is expected to be exactly one generic response packet
                     // long.
-                    var responseByteCount = (uint)kGenericResponsePacketSizeInBytes;
+                    var responseByteCount = (uint)IspProtocolConstants.GenericResponsePacketSize;
                     var responseBytesRead = responseByteCount;
                     var readStatus = Packetizer.readPacket(out response, ref responseBytesRead, PacketType.kPacketType_Command);
-                    if (readStatus != (int)MBStatus.kStatus_Success)
+                    if (readStatus != (int)GenericStatus.kStatus_Success)
                     {
                         // The length mismatch is logged only when the read has also failed.
                         if (responseBytesRead != responseByteCount)
                         {
-                            AlgoNxpLPC55S69.ISPProtocol.ISPCommands.Logger.Error("DUT{0} - Error : Final Generic response length received {1}, expected {2}", this.Packetizer.DutId, responseBytesRead, responseByteCount);
+                            ISPCommands.Logger.Error("DUT{0} - Error : Final Generic response length received {1}, expected {2}", this.Packetizer.DutId, responseBytesRead, responseByteCount);
                         }
                         NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Error, $"Error : Final Generic response not received.");
-                        AlgoNxpLPC55S69.ISPProtocol.ISPCommands.Logger.Error("DUT{0} - Error : Final Generic response not received.", this.Packetizer.DutId);
+                        ISPCommands.Logger.Error("DUT{0} - Error : Final Generic response not received.", this.Packetizer.DutId);
                         status = 1;
                     }
                     else
@@ -177,7 +177,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
         public int SendDmaDataPackets(ref byte[] response, byte[] data, int count, int packetSize, bool hasResponse)
         {
-            int status = (int)MBStatus.kStatus_Success;
+            int status = (int)GenericStatus.kStatus_Success;
             if (packetSize == 0 || count == 0)
             {
                 // Zero count or packet size returns 4 without starting a DMA transfer.

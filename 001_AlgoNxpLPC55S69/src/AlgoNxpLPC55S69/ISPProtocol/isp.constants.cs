@@ -79,13 +79,6 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         kKeyProvisioning_Operation_ReadKeyStore
     }
 
-    //! Packet type to frame when calling framing_send_packet.
-    public enum PacketType : ushort
-    {
-        Command = 0,
-        Data
-    }
-
     /// <summary>
     /// Response tags are command tags with the high nibble 0xa0 set, e.g. ReadMemory 0x03 answered
     /// by 0xa3.

@@ -8,9 +8,9 @@ using AlgoNxpLPC55S69;
 using static AlgoNxpLPC55S69.NxpLPC55S69Helper;
 using AlgoPhy;
 using AlgoUartDesignNxpLpc55S69;
-using AlbeRo.Logger;
-using AlbeRo.Viper.DriverBase.Driver;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Logger;
+using DataIO.Viper.DriverBase.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using Net.Pkcs11Interop.Common;
 using Net.Pkcs11Interop.HighLevelAPI;
 using Newtonsoft.Json;
@@ -49,7 +49,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
          DeviceMenuName = "LPC55S69";
          DevicePackage = "HLQFP100";
          AdapterListString = "140111";
-         IoVoltageLevels = VoltageLevels.V_3v3;
+         IoVoltageLevels = VoltageLevels.V33;
          PartNamesString = "LPC55S69JBD100";
          // Code flash ends here: 0x9DE00 bytes = 646656 = 631.5 * 1024, which matches MemorySize
          // and the footnote range 0 - 9DDFFh.

@@ -3,13 +3,13 @@ using System.Diagnostics;
 using System.IO.Ports;
 using System.Collections.ObjectModel;
 using AlgoFoundation;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using AlgoNxpLPC55S69;
 using AlgoNxpLPC55S69.ISPProtocol;
 using NxpLPC55S69Parameters = AlgoNxpLPC55S69.NxpLPC55S69Helper.NxpLPC55S69Parameters;
 using AlgoPhy;
 using ViperExceptions;
-using AlbeRo.Logger;
+using DataIO.Logger;
 
 namespace NxpLpc55S69.NxpLpc55S6x
 {
@@ -127,7 +127,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             return false;
         }
 
-        public virtual bool Test( System.Collections.ObjectModel.Collection<AlbeRo.Viper.DriverInterface.Driver.DriverValidationError> errors )
+        public virtual bool Test( System.Collections.ObjectModel.Collection<DataIO.Viper.DriverInterface.Driver.DriverValidationError> errors )
         {
             return false;
         }

@@ -2,14 +2,14 @@ using System;
 using System.Diagnostics;
 using System.Collections.ObjectModel;
 using System.Linq;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using AlgoNxpLPC55S69;
 using AlgoNxpLPC55S69.ISPProtocol;
 using NxpLPC55S69Parameters = AlgoNxpLPC55S69.NxpLPC55S69Helper.NxpLPC55S69Parameters;
 using AlgoPhy;
 using ViperExceptions;
 using AlgoFoundation;
-using AlbeRo.Logger;
+using DataIO.Logger;
 
 namespace NxpLpc55S69.NxpLpc55S6x
 {
@@ -107,7 +107,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             get { return true; }
         }
 
-        public virtual bool Test( System.Collections.ObjectModel.Collection<AlbeRo.Viper.DriverInterface.Driver.DriverValidationError> errors )
+        public virtual bool Test( System.Collections.ObjectModel.Collection<DataIO.Viper.DriverInterface.Driver.DriverValidationError> errors )
         {
             return false;
         }

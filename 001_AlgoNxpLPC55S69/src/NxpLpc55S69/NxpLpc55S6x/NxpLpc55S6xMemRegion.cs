@@ -4,7 +4,7 @@ using AlgoNxpLPC55S69;
 namespace NxpLpc55S69.NxpLpc55S6x
 {
     [Serializable]
-    public class NxpLpc55S6xMemRegion : AlbeRo.Viper.DriverBase.Driver.MemoryRegionV4
+    public class NxpLpc55S6xMemRegion : DataIO.Viper.DriverBase.Driver.MemoryRegionV4
     {
         NxpLpc55S6xSecurityData _secData;
 

@@ -1,7 +1,7 @@
 using System;
-using AlbeRo.Logger;
-using AlbeRo.Viper.DriverBase.Driver;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Logger;
+using DataIO.Viper.DriverBase.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 
 using AlgoFoundation;
 using AlgoNxpLPC55S69;

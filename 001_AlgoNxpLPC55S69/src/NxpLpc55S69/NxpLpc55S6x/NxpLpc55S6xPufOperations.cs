@@ -38,7 +38,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
         protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
         private bool _enabled;
 
-        [SecurityConfigurable("Firmware Protection on Chip", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Firmware Protection on Chip", ConfigurationAccess.ReadWriteAccess,
                 "Enable PRINCE encryption for Firmware based on objects(files) added in 'Code Flash' Memory Region.",
             GroupInIRunContainer = false)]
         public bool FirmwareProtection
@@ -47,7 +47,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.FirmwareProtection = value;
         }
 
-        [SecurityConfigurable("User Key Encryption Key", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("User Key Encryption Key", ConfigurationAccess.ReadWriteAccess,
         "Provide Key value or select KDF for User Key Encryption Key (AES-128, AES-192 or AES-256 key; PUF index 0 key).\n" +
                    "Available options are:\n" +
                    "No configuration required - User KEK is not generated;\n" +
@@ -61,13 +61,13 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.UserKeyOption = value;
         }
 
-        [SecurityConfigurable("User Key Encryption Key provided by user", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("User Key Encryption Key provided by user", ConfigurationAccess.ReadWriteAccess,
                 "Provide User Key Encryption Key (User KEK, PUF index 0 key). Valid values are AES-128, AES-192 or AES-256 keys in binary format. Byte order is LSB to MSB.",
             ConfigurationPresentation.MultiLineBrowse)]
         [DependentConfigurable("User Key Encryption Key", dependentValues: new[] {UserKeyOptions.ProvidedByUser})]
         public SpecialFeature.KeySpecialFeature UserKeyByUser { get; set; }
 
-        [SecurityConfigurable("Message prefix data", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Message prefix data", ConfigurationAccess.ReadWriteAccess,
             "Binary data for NIST SP800-38B message prefix.",
             ConfigurationPresentation.MultiLine)]
         [DependentConfigurable("User Key Encryption Key", dependentValues: new[] {UserKeyOptions.NistSp80038BKdf})]
@@ -79,7 +79,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.UserKeyMessgPrefixUpdate(value);
         }
 
-        [SecurityConfigurable("Message postfix data", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Message postfix data", ConfigurationAccess.ReadWriteAccess,
             "Binary data for NIST SP800-38B message postfix.",
             ConfigurationPresentation.MultiLine)]
         [DependentConfigurable("User Key Encryption Key", dependentValues: new[] {UserKeyOptions.NistSp80038BKdf})]
@@ -89,13 +89,13 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.UserKeyMessgPostfixUpdate(value);
         }
 
-        [SecurityConfigurable("Key Derivation Key NIST SP800-38B", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Key Derivation Key NIST SP800-38B", ConfigurationAccess.ReadWriteAccess,
                 "Provide Key Derivation Key (KDK, Master Key) for key diversification of User Key Encryption Key (User KEK, PUF index 0 key). KDK shall be AES-128, AES-192 or AES-256 key in binary format. Diversified User KEK is AES-128 key.",
             ConfigurationPresentation.MultiLineBrowse)]
         [DependentConfigurable("User Key Encryption Key", dependentValues: new[] {UserKeyOptions.NistSp80038BKdf})]
         public SpecialFeature.KeySpecialFeature UserKeyKdk38B { get; set; }
 
-        [SecurityConfigurable("Message Label", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Message Label", ConfigurationAccess.ReadWriteAccess,
             "Arbitrary byte string.", ConfigurationPresentation.MultiLine)]
         [DependentConfigurable("User Key Encryption Key", dependentValues: new[] {UserKeyOptions.NistSp800108Kdf})]
         public byte[] UserKeyMessgLabel
@@ -104,14 +104,14 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.UserKeyMessgLabelUpdate(value);
         }
 
-        [SecurityConfigurable("Key Derivation Key NIST SP800-108", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Key Derivation Key NIST SP800-108", ConfigurationAccess.ReadWriteAccess,
                 "Provide Key Derivation Key (KDK, Master Key) for key diversification of User Key Encryption Key (User KEK, PUF index 0 key). KDK shall be AES-128 key in binary format. Diversified User KEK is AES-128 key.",
             ConfigurationPresentation.MultiLineBrowse)]
         [DependentConfigurable("User Key Encryption Key", dependentValues: new[] {UserKeyOptions.NistSp800108Kdf})]
         public SpecialFeature.KeySpecialFeature UserKeyKdk108 { get; set; }
 
 
-        [SecurityConfigurable("Secureboot Key Encryption Key", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Secureboot Key Encryption Key", ConfigurationAccess.ReadWriteAccess,
             "Configure Secureboot Key Encryption Key (AES-256 key, PUF index 0 key)."
         )]
         public SbKeyOptions SbKey
@@ -120,13 +120,13 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.SbKeyOption = value;
         }
 
-        [SecurityConfigurable("Secureboot Key provided by user", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Secureboot Key provided by user", ConfigurationAccess.ReadWriteAccess,
                 "Provide Secureboot Key Encryption Key (AES-256 key, PUF index 0 key). Byte order is LSB to MSB.",
             ConfigurationPresentation.MultiLineBrowse)]
         [DependentConfigurable("Secureboot Key Encryption Key", dependentValues: new[] {SbKeyOptions.ProvidedByUser})]
         public SpecialFeature.KeySpecialFeature SbKeyByUser { get; set; }
 
-        [SecurityConfigurable("Universal Device Secret Key", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Universal Device Secret Key", ConfigurationAccess.ReadWriteAccess,
                 "Enable/Disable generation of Universal Device Secret Key in device (AES-128 key, PUF index 0 key)."
                 )]
         public bool GenerateUdsKey
@@ -135,7 +135,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.GenerateUdsKey = value;
         }
 
-        [SecurityConfigurable("Generate PRINCE Region 0 Key", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Generate PRINCE Region 0 Key", ConfigurationAccess.ReadWriteAccess,
                 "Enable/Disable generation of PRINCE Region 0 Key in device (AES-128 key, PUF index 0 key)."
                 )]
         public bool PrinceRegion0
@@ -144,7 +144,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.PrinceRegion0 = value;
         }
 
-        [SecurityConfigurable("Generate PRINCE Region 1 Key", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Generate PRINCE Region 1 Key", ConfigurationAccess.ReadWriteAccess,
                 "Enable/Disable generation of PRINCE Region 1 Key in device (AES-128 key, PUF index 0 key)."
                 )]
         public bool PrinceRegion1
@@ -153,7 +153,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             set => _secData.PrinceRegion1 = value;
         }
 
-        [SecurityConfigurable("Generate PRINCE Region 2 Key", ConfigurationAccess.ReadWrite,
+        [SecurityConfigurable("Generate PRINCE Region 2 Key", ConfigurationAccess.ReadWriteAccess,
                 "Enable/Disable generation of PRINCE Region 2 Key in device (AES-128 key, PUF index 0 key)."
                 )]
         public bool PrinceRegion2

@@ -1,6 +1,6 @@
 using System;
-using AlbeRo.Viper.DriverBase.Driver;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverBase.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using AlgoNxpLPC55S69;
 using AlgoPhy;
 using ViperExceptions;

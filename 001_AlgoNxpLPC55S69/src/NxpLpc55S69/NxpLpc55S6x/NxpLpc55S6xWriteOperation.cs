@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using AlgoNxpLPC55S69;
 using AlgoPhy;
 using ViperExceptions;

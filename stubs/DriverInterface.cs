@@ -1,0 +1,188 @@
+// Stand-in for the host SDK's driver interface (DataIO.Viper.DriverInterface.Driver): the
+// operation interfaces an algorithm implements, the queue items it builds for the host, and the
+// attributes that mark its configurable properties.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using AlgoFoundation;
+
+namespace DataIO.Viper.DriverInterface.Driver
+{
+    public interface IOperation
+    {
+        bool Enabled { get; set; }
+        string Name { get; }
+        bool Validate(Collection<DriverValidationError> errors);
+    }
+
+    public interface IRun : IOperation
+    {
+        void Run();
+    }
+
+    public interface IMemoryRegion
+    {
+        long SliceSizeBytes { get; }
+        long MemoryMapOffset { get; }
+    }
+
+    public interface IMultiSlice
+    {
+        long NumberOfSlices { get; }
+        long Length { get; }
+        long SliceOffset { get; }
+        byte[] Data { get; }
+    }
+
+    public interface IConsumeDataV3 : IOperation
+    {
+        void BeginRange(IMemoryRegion region, long startSliceIndex);
+        void BeginWrite(IMultiSlice slice);
+        void EndWrite(IMultiSlice slice);
+        void EndRange(int[] rangeCrc);
+    }
+
+    public interface IRepeatDataV3 : IConsumeDataV3
+    {
+    }
+
+    public interface IProduceDataV3 : IOperation
+    {
+        void BeginRange(IMemoryRegion region, long startSliceIndex);
+        void Read(IMultiSlice dataSlice);
+        void EndRange(int[] rangeCrc);
+    }
+
+    public interface IDriverOperationQueue
+    {
+        Queue<DriverOperation> ConstructOperationQueue(ExecutionFlowType type, int[] enabledRegions);
+    }
+
+    public enum ExecutionFlowType
+    {
+        UserSpecified,
+        Secure,
+        ProgramAndVerify,
+        Locate
+    }
+
+    public enum DriverOperationType
+    {
+        Region,
+        DUT,
+        BlankChecks,
+        DataProg,
+        ReadCrc,
+        SecureData,
+        ByteTransfer,
+        Erase,
+        BlankCheck,
+        Write,
+        Read,
+        Locate
+    }
+
+    public class DriverOperation
+    {
+        public DriverOperationType Type { get; }
+        public IOperation Operation { get; }
+        public int[] EnabledRegions { get; }
+
+        public DriverOperation(DriverOperationType type, IOperation operation) : this(type, operation, null)
+        {
+        }
+
+        public DriverOperation(DriverOperationType type, IOperation operation, int[] enabledRegions)
+        {
+            Type = type;
+            Operation = operation;
+            EnabledRegions = enabledRegions;
+        }
+    }
+
+    public class DriverValidationError
+    {
+        public int Code { get; }
+        public string Message { get; }
+
+        public DriverValidationError(ErrorCodes code, string message) : this((int)code, message)
+        {
+        }
+
+        public DriverValidationError(int code, string message)
+        {
+            Code = code;
+            Message = message;
+        }
+
+        public override string ToString()
+        {
+            return $"{Code}: {Message}";
+        }
+    }
+
+    public enum ConfigurationAccess
+    {
+        Invisible,
+        ReadWriteAccess,
+        ReadOnly,
+        RunTime
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ConfigurableAttribute : Attribute
+    {
+        public string Name { get; }
+        public ConfigurationAccess Access { get; }
+        public string Doc { get; }
+
+        public ConfigurableAttribute(string name, ConfigurationAccess access, string doc)
+        {
+            Name = name;
+            Access = access;
+            Doc = doc;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ProcessAttributesAttribute : Attribute
+    {
+        public string Name { get; }
+        public string Doc { get; }
+        public Type EnumType { get; }
+
+        public ProcessAttributesAttribute(string name, string doc, Type enumType)
+        {
+            Name = name;
+            Doc = doc;
+            EnumType = enumType;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class MemoryRegionAttribute : Attribute
+    {
+        public string Name { get; }
+
+        public MemoryRegionAttribute(string name)
+        {
+            Name = name;
+        }
+    }
+
+    public enum DriverFamilyFlag
+    {
+        LPC,
+        DF_NXP
+    }
+
+    public enum DriverReleaseStatus
+    {
+        Released
+    }
+
+    public enum ManufacturerList
+    {
+        Nxp
+    }
+}
