@@ -12,6 +12,30 @@ using DataIO.Viper.DriverInterface.Driver;
 
 namespace AlgoBase
 {
+    public class MemoryRange
+    {
+        public long StartByteOffset { get; set; }
+        public long ByteLength { get; set; }
+    }
+
+    /// <summary>
+    /// The host's HSM: mechanisms and templates are named as the algorithm's
+    /// IDriverUseCaseDefinitions names them, objects by their handle.
+    /// </summary>
+    public interface IHsmCall
+    {
+        byte[] GetDataObject(string handle);
+        byte[] GetRandom(uint length);
+        byte[] Sign(string mechanism, string keyHandle, byte[] data);
+        byte[] Encrypt(string mechanism, string keyHandle, byte[] data);
+        byte[] Decrypt(string mechanism, string keyHandle, byte[] data);
+        string CreateObjectFromBinary(string templateKey, byte[] data);
+        string[] GenerateKeyPair(string mechanism, string publicTemplateKey, string privateTemplateKey);
+        byte[] UpdateCertificate(byte[] template, byte[] issuerCertificate, byte[] issuerKey, byte[] publicKey, string subject,
+            byte[] serialNumber, string notBefore, string notAfter, string extensions, string signatureAlgorithm);
+        byte[] MergeCertificateSignature(byte[] encodedCertificate, byte[] signature, string signatureType);
+    }
+
     public class BaseAlgo
     {
         public DriverFamilyFlag FamilyFlag { get; set; }
@@ -55,6 +79,12 @@ namespace AlgoBase
         public List<IRun> PostRegionOperationsSet2 { get; } = new List<IRun>();
         public List<MemoryRegionV3> MemoryRegions { get; } = new List<MemoryRegionV3>();
 
+        /// <summary>The device ranges the job's files occupy, filled in by the host.</summary>
+        public List<MemoryRange> MemoryRanges { get; } = new List<MemoryRange>();
+
+        /// <summary>The host's HSM, handed in by the host.</summary>
+        public IHsmCall HsmCall { get; set; }
+
         public int CalculateDriverId(int deviceId, int version, int algoTypeVersion, int algoFlavor)
         {
             return (deviceId << 16) | ((version & 0xFF) << 8) | ((algoTypeVersion & 0xF) << 4) | (algoFlavor & 0xF);
@@ -89,6 +119,14 @@ namespace AlgoBase
                 }
             }
             return failed;
+        }
+
+        /// <summary>
+        /// The host's chip-data services: serial records, HMAC and key decoding.
+        /// </summary>
+        public byte[] InvokeProvideChipData(int dutId, string function, string argument, byte[] data)
+        {
+            return ChipDataServices.Provide(dutId, function, argument, data);
         }
 
         public virtual void Init()

@@ -109,6 +109,14 @@ namespace DataIO.Viper.DriverInterface.Driver
         {
         }
 
+        public DriverValidationError(DriverErrorCategory category, string message) : this((int)category, message)
+        {
+        }
+
+        public DriverValidationError(ValidationLevels level, string message) : this((int)level, message)
+        {
+        }
+
         public DriverValidationError(int code, string message)
         {
             Code = code;
@@ -119,6 +127,30 @@ namespace DataIO.Viper.DriverInterface.Driver
         {
             return $"{Code}: {Message}";
         }
+    }
+
+    public enum DriverErrorCategory
+    {
+        Configuration = 32
+    }
+
+    public enum ValidationLevels
+    {
+        Error = 32
+    }
+
+    public interface IRegionValidation
+    {
+        bool Validate(ref Collection<DriverValidationError> errors);
+    }
+
+    /// <summary>
+    /// Resolves the mechanism and object-template names an algorithm hands to the HSM.
+    /// </summary>
+    public interface IDriverUseCaseDefinitions
+    {
+        object GetUseCaseMechanism(string key);
+        object GetUseCaseObjectTemplate(string key);
     }
 
     public enum ConfigurationAccess
@@ -136,11 +168,85 @@ namespace DataIO.Viper.DriverInterface.Driver
         public ConfigurationAccess Access { get; }
         public string Doc { get; }
 
+        public ConfigurationPresentation Presentation { get; }
+        public string Category { get; }
+
         public ConfigurableAttribute(string name, ConfigurationAccess access, string doc)
         {
             Name = name;
             Access = access;
             Doc = doc;
+        }
+
+        public ConfigurableAttribute(string name, ConfigurationAccess access, string doc, ConfigurationPresentation presentation)
+            : this(name, access, doc)
+        {
+            Presentation = presentation;
+        }
+
+        public ConfigurableAttribute(string name, ConfigurationAccess access, string doc, string category, ConfigurationPresentation presentation)
+            : this(name, access, doc, presentation)
+        {
+            Category = category;
+        }
+    }
+
+    public enum ConfigurationPresentation
+    {
+        ASCII,
+        ByteArrayValue,
+        Checkbox,
+        HexValue,
+        MultiLine,
+        MultiLineBrowse,
+        Number,
+        RaHex
+    }
+
+    public enum Condition
+    {
+        Equal = 0
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class SecurityConfigurableAttribute : Attribute
+    {
+        public string Category { get; }
+        public ConfigurationAccess ConfigurationAccess { get; }
+        public string Doc { get; }
+        public ConfigurationPresentation Presentation { get; }
+        public string UserHelp { get; }
+        public string Group { get; set; }
+        public bool GroupInIRunContainer { get; set; }
+
+        public SecurityConfigurableAttribute(string category, ConfigurationAccess configurationAccess, string doc,
+            ConfigurationPresentation presentation = ConfigurationPresentation.ASCII, string userHelp = null)
+        {
+            Category = category;
+            ConfigurationAccess = configurationAccess;
+            Doc = doc;
+            Presentation = presentation;
+            UserHelp = userHelp;
+        }
+    }
+
+    /// <summary>
+    /// Shows a property only while the property named by category meets the condition.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
+    public class DependentConfigurableAttribute : Attribute
+    {
+        public string Category { get; }
+        public Condition Condition { get; }
+        public object Value { get; }
+        public object DependentValues { get; }
+
+        public DependentConfigurableAttribute(string category, Condition condition = Condition.Equal, object value = null, object dependentValues = null)
+        {
+            Category = category;
+            Condition = condition;
+            Value = value;
+            DependentValues = dependentValues;
         }
     }
 

@@ -74,7 +74,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
         /// <summary>
         /// Enroll, WriteNonVolatile and ReadNonVolatile pass whatever key type is given, while
-        /// SetIntrinsicKey needs a key type from 1 to 11. Any other operation leaves the state
+        /// SetIntrinsicKey needs a key type from 1 to 12 (UDS). Any other operation leaves the state
         /// untouched and returns false.
         /// </summary>
         public bool Init(CmdKeyProvOps keyOperation = CmdKeyProvOps.kKeyProvisioning_Operation_Enroll, uint keyType = 1u, uint keySize = 16u)
@@ -86,7 +86,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 keyOperation == CmdKeyProvOps.kKeyProvisioning_Operation_ReadNonVolatile) ||
                 (keyOperation == CmdKeyProvOps.kKeyProvisioning_Operation_SetIntrinsicKey &&
                 keyType > 0u &&
-                keyType < 12u))
+                keyType <= 12u))
             {
                 KeyOperation = keyOperation;
                 KeyType = keyType;

@@ -374,7 +374,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
         [Description("Authenticated Debugging")]
         EnableAuthenticatedDebugging = 1,
         [Description("Disable Debugging")]
-        DisableDebugging = 2
+        DisableDebugging = 2,
+        [Description("Debugging Always Enabled")]
+        DebugAlwaysEnabled = 3
     }
 
     public enum ImageTypeOptions

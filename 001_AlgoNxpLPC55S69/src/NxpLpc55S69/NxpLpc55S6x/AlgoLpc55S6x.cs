@@ -33,7 +33,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
       /// </summary>
       public AlgoLpc55S6x() {
          FamilyFlag = DriverFamilyFlag.DF_NXP;
-         ReleaseStatus = DriverReleaseStatus.Release;
+         ReleaseStatus = DriverReleaseStatus.Released;
 
          Name = "NXP LPC55S69 support";
          DriverFeature = "NXP LPC55S69 support - w DMA";
@@ -455,7 +455,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
             }
 
             //Erase
-            if (operationBce == (int)JobBceProcessLPC.EraseOnly || operationBce == (int)JobBceProcessLPC.EraseAndBlankCheck) {
+            if (operationBce == (int)JobBceProcessLPC.Erase || operationBce == (int)JobBceProcessLPC.BlankCheckErase) {
                //Erase Operation
                if ((EraseOperation != null) && EraseOperation.Enabled) {
                   // A null region list means this is a device-level erase rather than a per-region
@@ -470,7 +470,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
             }
 
             //Global Blank Check
-            if (operationBce == (int)JobBceProcessLPC.BlankCheckOnly || operationBce == (int)JobBceProcessLPC.EraseAndBlankCheck) {
+            if (operationBce == (int)JobBceProcessLPC.BlankCheck || operationBce == (int)JobBceProcessLPC.BlankCheckErase) {
                // With no enabled regions, blank check is silently left out rather than raising an
                // error.
                if (enabledRegions != null && enabledRegions.Length > 0) {
@@ -744,7 +744,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
 
          // Keys carry a 1-based index (Keypair1 .. KeypairN) while the arrays are 0-based. The
          // index suffix keeps the Dictionary.Add keys unique; a repeated key would throw.
-         for (int ix = 0; ix < NxpLpc55S6xSecurityData.MaxKeypairNo; ix++)
+         for (int ix = 0; ix < AlgoConst.NUMBER_OF_KEYPAIRS; ix++)
          {
             readState = NxpLpc55S6xSecurityData.IsKeypairEnabled[ix];
             keysAndCertificates.Add("StatusOfKeypair" + (ix + 1), readState ? "Provisioned" : "Not provisioned");
@@ -757,15 +757,15 @@ namespace NxpLpc55S69.NxpLpc55S6x {
             keysAndCertificates.Add("KeypairCertificate" + (ix + 1) + "Data", readState ? ((NxpLpc55S6xSecurityData.KeypairCertData[ix] != null) ? ConvertByteToString(NxpLpc55S6xSecurityData.KeypairCertData[ix]) : "00") : "00");
          }
 
-         for (int ix = 0; ix < NxpLpc55S6xSecurityData.MaxSymmKeysNo; ix++)
+         for (int ix = 0; ix < AlgoConst.NUMBER_OF_SYMM_KEYS; ix++)
          {
             // A symmetric key counts as provisioned whenever its source is anything other than
             // None. Its source name is reported in both cases.
-            keysAndCertificates.Add("StatusOfSymmetricKey" + (ix + 1), (NxpLpc55S6xSecurityData.SymmKeySrc[ix] != SymmetricKeySrc.None) ? "Provisioned" : "Not provisioned");
+            keysAndCertificates.Add("StatusOfSymmetricKey" + (ix + 1), (NxpLpc55S6xSecurityData.SymmKeySrc[ix] != SymmKeySource.NotConfigured) ? "Provisioned" : "Not provisioned");
             keysAndCertificates.Add("SymmetricKey" + (ix + 1) + "Source", NxpLpc55S6xSecurityData.SymmKeySrc[ix].ToString());
          }
 
-         for (int ix = 0; ix < NxpLpc55S6xSecurityData.MaxUserCertNo; ix++)
+         for (int ix = 0; ix < AlgoConst.NUMBER_OF_USERCERT; ix++)
          {
             keysAndCertificates.Add("StatusOfUserCertificate" + (ix + 1), NxpLpc55S6xSecurityData.IsUserCertEnabled[ix] ? "Provisioned" : "Not provisioned");
             keysAndCertificates.Add("UserCertificate" + (ix + 1) + "Data", NxpLpc55S6xSecurityData.IsUserCertEnabled[ix] ? ((NxpLpc55S6xSecurityData.UserCertData[ix] != null) ? ConvertByteToString(NxpLpc55S6xSecurityData.UserCertData[ix]) : "00") : "00");

@@ -14,8 +14,8 @@ using DataIO.Logger;
 namespace NxpLpc55S69.NxpLpc55S6x
 {
     /// <summary>
-    /// Reads a configuration page into the slice. Unlike write, verify and blank-check, the device
-    /// address here adds the region's MemoryMapOffset to the slice offset.
+    /// Reads a configuration page into the slice. Like write, verify and blank-check, the device
+    /// address adds the region's MemoryMapOffset to the slice offset.
     /// </summary>
     [Serializable]
     public class NxpLpc55S6xConfigRead : IProduceDataV3

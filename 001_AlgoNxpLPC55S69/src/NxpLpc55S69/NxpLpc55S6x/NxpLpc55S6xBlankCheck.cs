@@ -16,7 +16,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
     /// Handles Blank Check of an NXP LPC55SxxD device.
     /// </summary>
     [Serializable]
-    public class NxpLpc55S6xBlankCheck : NxpLPC55S69BlankCheck
+    public class NxpLpc55S6xBlankCheck : NxpLPC55S69BlankCheck, IRepeatDataV3
     {
         #region Constructor
 

@@ -175,7 +175,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
         {
             _currentRegion = region;
-            _startOffset = (uint)(startSliceIndex * region.SliceSizeBytes);
+            _startOffset = (uint)(startSliceIndex * region.SliceSizeBytes + region.MemoryMapOffset);
         }
 
         public void EndRange( int[] rangeCrc )

@@ -59,10 +59,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
         {
             _currentRegion = region;
-            // Byte offset of the first slice in the range. For example, slice index 2 with
-            // 512-byte slices gives 1024. The uint cast drops the high bits of any product of 4
-            // GiB or more.
-            _startOffset = (uint)(startSliceIndex *region.SliceSizeBytes);
+            // Device address of the first slice in the range: the region's MemoryMapOffset plus the
+            // slice offset. The uint cast drops the high bits of any product of 4 GiB or more.
+            _startOffset = (uint)(startSliceIndex *region.SliceSizeBytes + region.MemoryMapOffset);
             NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Info, " DUT {0} - {1}, Start Slice Index {2}. Slize Size Bytes {3}", _params.DutId, System.Reflection.MethodBase.GetCurrentMethod().Name,
                 startSliceIndex, region.SliceSizeBytes);
         }
@@ -211,7 +210,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             else
             {
                 NxpLPC55S69Helper.WriteDebugBuffer("Write - Initial Config Page: ", slice.Data, (ushort)dataLength, 0, (DebugLevel.Info));
-                _configBuffer = NxpLPC55S69Helper.Initialize(new byte[512]);
+                _configBuffer = NxpLPC55S69Helper.Initialize(new byte[512], 0);
 
                 // Only an offset equal to the CMPA address is treated as CMPA. Every other offset
                 // is handled as CFPA.
@@ -347,7 +346,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             {
                 // The expected page goes through the same masking as a write, so fields the writer
                 // never sends are never compared.
-                _configBuffer = NxpLPC55S69Helper.Initialize(new byte[512]);
+                _configBuffer = NxpLPC55S69Helper.Initialize(new byte[512], 0);
 
                 if (_params.CmpaAddress == _startOffset)
                 {
@@ -389,7 +388,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Debug, "DUT{0}: Entering EndWrite (Verify): addr {1:X}, length {2:X}", _params.DutId, _startOffset, dataLength);
 
             AlgoErrCode retVal = AlgoErrCode.ERROR_OK;
-            byte[] readBuff = NxpLPC55S69Helper.Initialize(new byte[512]);
+            byte[] readBuff = NxpLPC55S69Helper.Initialize(new byte[512], 0);
 
             MbApiResponse response = new MbApiResponse { Fail = true, ResponseString = "DMA Operation in Progress" };
             // The drain started in BeginWrite must finish before the read-back, otherwise leftover

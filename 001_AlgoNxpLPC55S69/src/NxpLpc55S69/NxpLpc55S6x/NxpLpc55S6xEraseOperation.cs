@@ -27,7 +27,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
     /// <summary>
     /// Handles erasing of an NXP LPC55SxxD device
     /// </summary>
-    public class NxpLpc55S6xEraseOperation : NxpLPC55S69EraseOperation
+    public class NxpLpc55S6xEraseOperation : NxpLPC55S69EraseOperation, IRun
     {
         /// <summary>
         /// NxpLpc55S6xEraseOperation constructor

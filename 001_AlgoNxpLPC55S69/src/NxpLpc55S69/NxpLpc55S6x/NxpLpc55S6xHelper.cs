@@ -14,7 +14,7 @@ using AlgoBase;
 using AlgoSwd;
 using AlgoUartDesignNxpLpc55S69;
 using AlgoPhy;
-using static AlgoUartDesignNxpLpc55S69.SwdDebugMboxCmd;
+using static NxpLpc55S69.NxpLpc55S6x.SwdDebugMboxCmd;
 using AlgoFoundation;
 
 namespace NxpLpc55S69.NxpLpc55S6x
@@ -87,7 +87,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             
             // PUF command: Enroll
             ISPKeyProvision cmdPufEnroll = new ISPKeyProvision(data.Packetizer);
-            if (!cmdPufEnroll.Execute(CmdKeyProvOps.CMD_KEYPROV_ENROLL, 0, 0))
+            if (!cmdPufEnroll.Execute(CmdKeyProvOps.kKeyProvisioning_Operation_Enroll, 0, 0))
             {
                 Logger.Error($" DUT{param.DutId}: Enroll execution failed.");
                 return AlgoErrCode.ERROR_PUF_COMMAND_EXEC;
@@ -128,7 +128,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
 
             // PUF command: SetIntrinsicKey
             ISPKeyProvision cmdPufSetIntrinsicKey = new ISPKeyProvision(data.Packetizer);
-            if (!cmdPufSetIntrinsicKey.Execute(CmdKeyProvOps.CMD_KEYPROV_SETINTRINSICKEY, keyType, keySize))
+            if (!cmdPufSetIntrinsicKey.Execute(CmdKeyProvOps.kKeyProvisioning_Operation_SetIntrinsicKey, keyType, keySize))
             {
                 Logger.Error($" DUT{param.DutId}: SetIntrinsicKey execution failed.");
                 return AlgoErrCode.ERROR_PUF_COMMAND_EXEC;
@@ -169,7 +169,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
 
             // PUF command: SetUserKey
             ISPKeyProvision cmdPufSetUserKey = new ISPKeyProvision(data.Packetizer);
-            if (!cmdPufSetUserKey.Execute(CmdKeyProvOps.CMD_KEYPROV_SETUSERKEY, keyType, userKey))
+            if (!cmdPufSetUserKey.Execute(CmdKeyProvOps.kKeyProvisioning_Operation_SetUserKey, keyType, userKey))
             {
                 Logger.Error($" DUT{param.DutId}: SetUserKey execution failed.");
                 return AlgoErrCode.ERROR_PUF_COMMAND_EXEC;
@@ -210,7 +210,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             // PUF command: WriteNonVolatile / StorePufKeys
             ISPKeyProvision cmdPufStorePufKeys = new ISPKeyProvision(data.Packetizer);
             // Key type 0 with size 16 is passed for the non-volatile store.
-            if (!cmdPufStorePufKeys.Execute(CmdKeyProvOps.CMD_KEYPROV_WRITE_NON_VOLATILE, 0, 16))
+            if (!cmdPufStorePufKeys.Execute(CmdKeyProvOps.kKeyProvisioning_Operation_WriteNonVolatile, 0, 16))
             {
                 Logger.Error($" DUT{param.DutId}: WriteNonVolatile execution failed.");
                 return AlgoErrCode.ERROR_PUF_COMMAND_EXEC;

@@ -16,7 +16,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
     public abstract class NxpLpc55S6xMemRegionOperations :
         IConsumeDataV3
     {
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
         protected bool _enabled;
         protected NxpLPC55S69Helper.NxpLPC55S69Parameters _param;

@@ -395,7 +395,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                     byte[] userKek = new byte[_secData.UserKey.Length];
                     Array.Copy(_secData.UserKey, userKek, _secData.UserKey.Length);
                     Array.Reverse(userKek);
-                    resultCode = NxpLpc55S6xHelper.SetUserKey(_params, _data, NxpLPC55S69ConstUtil.KeyIndexUserKEK,
+                    resultCode = NxpLpc55S6xHelper.SetUserKey(_params, _data, (uint)KeyTypes.UserKek,
                         userKek);
                     if (resultCode != AlgoErrCode.ERROR_OK)
                     {
@@ -432,7 +432,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                     // This reverses the array returned by the HSM call in place; it does not
                     // reverse a copy.
                     Array.Reverse(sbKek);
-                    resultCode = NxpLpc55S6xHelper.SetUserKey(_params, _data, NxpLPC55S69ConstUtil.KeyIndexSbKEK, sbKek);
+                    resultCode = NxpLpc55S6xHelper.SetUserKey(_params, _data, (uint)KeyTypes.SbKek, sbKek);
                     if (resultCode != AlgoErrCode.ERROR_OK)
                     {
                         Logger.Error(" DUT{0}: PUF SetUserKey failed with error {1}.", _params.DutId, resultCode);
@@ -445,7 +445,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                 if (_secData.GenerateUdsKey)
                 {
                     resultCode = NxpLpc55S6xHelper.SetIntrinsicKey(
-                        _params, _data, NxpLPC55S69ConstUtil.UdsKeyIndex, NxpLPC55S69ConstUtil.UdsKeySize);
+                        _params, _data, (uint)KeyTypes.UdsKek, NxpConstants.PufKeySize16);
                     if (resultCode != AlgoErrCode.ERROR_OK)
                     {
                         Logger.Error(" DUT{0}: PUF SetIntrinsicKey failed with error {1}.", _params.DutId, resultCode);
@@ -462,8 +462,8 @@ namespace NxpLpc55S69.NxpLpc55S6x
 
                 var regionKeyIndexList = new List<uint>
                 {
-                    NxpLPC55S69ConstUtil.PrincekeyIndex0, NxpLPC55S69ConstUtil.PrincekeyIndex1,
-                    NxpLPC55S69ConstUtil.PrincekeyIndex2
+                    (uint)KeyTypes.Prince0Kek, (uint)KeyTypes.Prince1Kek,
+                    (uint)KeyTypes.Prince2Kek
                 };
 
 
@@ -477,7 +477,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                             i);
 
                         resultCode = NxpLpc55S6xHelper.SetIntrinsicKey(
-                            _params, _data, regionKeyIndexList[i], NxpLPC55S69ConstUtil.PrincekeySize);
+                            _params, _data, regionKeyIndexList[i], NxpConstants.PufKeySize16);
                         if (resultCode != AlgoErrCode.ERROR_OK)
                         {
                             Logger.Error(" DUT{0}: PUF 'KeyProvisioning set_key' failed with error {1}.", _params.DutId,

@@ -446,9 +446,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
             _kdk38B = null;
             _kdk108 = null;
 
-            _certSignatureType = new SignatureType[NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT];
-            _certTemplate = new SpecialFeature.CertificateTemplateSpecialFeature[NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT];
-            _certSigningKeyHandle = new string[NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT];
+            _certSignatureType = new SignatureType[AlgoConst.NUMBER_OF_KEYPAIRS];
+            _certTemplate = new SpecialFeature.CertificateTemplateSpecialFeature[AlgoConst.NUMBER_OF_KEYPAIRS];
+            _certSigningKeyHandle = new string[AlgoConst.NUMBER_OF_KEYPAIRS];
 
             #region SetSpecialFeatures
 
@@ -615,9 +615,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
                 // The key must be exactly one of the three AES sizes. A null result counts as
                 // invalid.
                 if ((_secData.SymmKeyData[keyIndex] == null) ||
-                    ((NxpLpc55S6xHelper.AES128_KEY_SIZE != _secData.SymmKeyData[keyIndex].Length) &&
-                     (NxpLpc55S6xHelper.AES192_KEY_SIZE != _secData.SymmKeyData[keyIndex].Length) &&
-                     (NxpLpc55S6xHelper.AES256_KEY_SIZE != _secData.SymmKeyData[keyIndex].Length)))
+                    ((AlgoConst.AES_128_LENGTH != _secData.SymmKeyData[keyIndex].Length) &&
+                     (AlgoConst.AES_192_LENGTH != _secData.SymmKeyData[keyIndex].Length) &&
+                     (AlgoConst.AES_256_LENGTH != _secData.SymmKeyData[keyIndex].Length)))
                 {
                     return false;
                 }
@@ -696,9 +696,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
                 }
 
                 if ((_kdk38B == null) ||
-                    ((NxpLpc55S6xHelper.AES128_KEY_SIZE != _kdk38B.Length) &&
-                     (NxpLpc55S6xHelper.AES192_KEY_SIZE != _kdk38B.Length) &&
-                     (NxpLpc55S6xHelper.AES256_KEY_SIZE != _kdk38B.Length)))
+                    ((AlgoConst.AES_128_LENGTH != _kdk38B.Length) &&
+                     (AlgoConst.AES_192_LENGTH != _kdk38B.Length) &&
+                     (AlgoConst.AES_256_LENGTH != _kdk38B.Length)))
                 {
                     return AlgoErrCode.ERROR_INVALID_KDK_SIZE;
                 }
@@ -722,7 +722,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                     return AlgoErrCode.ERROR_HSM_GETDATAOBJECT;
                 }
 
-                if ((_kdk108 == null) || (NxpLpc55S6xHelper.AES128_KEY_SIZE != _kdk108.Length))
+                if ((_kdk108 == null) || (AlgoConst.AES_128_LENGTH != _kdk108.Length))
                 {
                     return AlgoErrCode.ERROR_INVALID_KDK_SIZE;
                 }
@@ -744,7 +744,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             // Perform key derivation for each symmetric key:
             // Is key sourced by NIST SP800-38B ?  If so, perform key derivation
             // Is key sourced by NIST SP800-108 ?  If so, perform key derivation
-            for (byte keyIndex = 0; keyIndex < NxpLpc55S6xHelper.MAX_SYMMKEY_COUNT; keyIndex++)
+            for (byte keyIndex = 0; keyIndex < AlgoConst.NUMBER_OF_SYMM_KEYS; keyIndex++)
             {
                 // Slots with any other source leave diversifiedKey unused and keep the data read
                 // earlier. algoErrCode stays ERROR_OK for them, because any earlier failure has
@@ -811,9 +811,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
                         // already rejected such sizes.
                         int symmKeySize = _secData.SymmKeyData[keyIndex].Length;
 
-                        if (NxpLpc55S6xHelper.AES128_KEY_SIZE == symmKeySize) return LookupEntryType.Aes128ProvidedByUser;
-                        if (NxpLpc55S6xHelper.AES192_KEY_SIZE == symmKeySize) return LookupEntryType.Aes192ProvidedByUser;
-                        if (NxpLpc55S6xHelper.AES256_KEY_SIZE == symmKeySize) return LookupEntryType.Aes256ProvidedByUser;
+                        if (AlgoConst.AES_128_LENGTH == symmKeySize) return LookupEntryType.Aes128ProvidedByUser;
+                        if (AlgoConst.AES_192_LENGTH == symmKeySize) return LookupEntryType.Aes192ProvidedByUser;
+                        if (AlgoConst.AES_256_LENGTH == symmKeySize) return LookupEntryType.Aes256ProvidedByUser;
                     }
                     break;
 
@@ -836,7 +836,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
         /// <returns>Returns the error code</returns>
         public AlgoErrCode EncryptSymmKeys()
         {
-            for (byte symmKeyIndex = 0; symmKeyIndex < NxpLpc55S6xHelper.MAX_SYMMKEY_COUNT; symmKeyIndex++)
+            for (byte symmKeyIndex = 0; symmKeyIndex < AlgoConst.NUMBER_OF_SYMM_KEYS; symmKeyIndex++)
             {
                 // Every configured slot must have non-null SymmKeyData by this point, either from
                 // ReadSymmKey or from derivation.
@@ -1402,7 +1402,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
         {
             AlgoErrCode algoErrCode = AlgoErrCode.ERROR_OK;
 
-            for (byte keyPairIndex = 0; keyPairIndex < NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT; keyPairIndex++)
+            for (byte keyPairIndex = 0; keyPairIndex < AlgoConst.NUMBER_OF_KEYPAIRS; keyPairIndex++)
             {
                 if (true == _secData.IsKeypairEnabled[keyPairIndex])
                 {
@@ -1496,7 +1496,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             else
             {
                 // verify size for unique device id
-                if (NxpLpc55S6xHelper.UniqueDeviceIdSize != _data.UniqueDeviceId.Length)
+                if (NxpLPC55S69Const.UUID_LENGTH != _data.UniqueDeviceId.Length)
                 {
                     Logger.Error("DUT{0}: Invalid device unique id length {1}. ", _params.DutId, _data.UniqueDeviceId.Length);
                     return AlgoErrCode.ERROR_INVALID_SERIAL_NUMBER;
@@ -1504,17 +1504,17 @@ namespace NxpLpc55S69.NxpLpc55S6x
             }
 
             // Compute the certificate serial number: Concatenate KeyPairID (1 byte) + serial number or UUID to create the 20 byte serial number
-            var serNumber = NxpLPC55S69Helper.Initialize(new byte[NxpLpc55S6xHelper.CertificateSerialNumberSize], 0);
+            var serNumber = NxpLPC55S69Helper.Initialize(new byte[AlgoConst.CERT_SERIAL_SIZE], 0);
 
             if (AppendOrPrepend.AppendRight == AppendPrepend)
             {
                 Array.Copy(certSerialNumber, 0, serNumber, 0, certSerialNumber.Length);
-                serNumber[NxpLpc55S6xHelper.CertificateSerialNumberSize - 1] = (byte)lookupIndex;
+                serNumber[AlgoConst.CERT_SERIAL_SIZE - 1] = (byte)lookupIndex;
             }
             else if (AppendOrPrepend.PrependLeft == AppendPrepend)
             {
                 serNumber[0] = (byte)lookupIndex;
-                Array.Copy(certSerialNumber, 0, serNumber, NxpLpc55S6xHelper.CertificateSerialNumberSize - (certSerialNumber.Length), certSerialNumber.Length);
+                Array.Copy(certSerialNumber, 0, serNumber, AlgoConst.CERT_SERIAL_SIZE - (certSerialNumber.Length), certSerialNumber.Length);
             }
 
             certSerialNumber = serNumber;
@@ -1721,7 +1721,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
         /// <returns>Returns the error code</returns>
         public AlgoErrCode ProvisionKeypairCert()
         {
-            for (byte keyPairIndex = 0; keyPairIndex < NxpLpc55S6xHelper.MAX_KEYPAIR_CERT_COUNT; keyPairIndex++)
+            for (byte keyPairIndex = 0; keyPairIndex < AlgoConst.NUMBER_OF_KEYPAIRS; keyPairIndex++)
             {
                 // A certificate is produced only for a slot where both the keypair and its
                 // certificate are enabled (see InitRuntimeTable). The keypair must be generated
@@ -1793,7 +1793,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                         var lt = new LookupTableEntry();
                         lt.Length = (ushort)_secData.KeypairCertData[keyPairIndex].Length;
                         lt.Index = (byte)(keyPairIndex + 1);
-                        lt.Type = (byte)LookupEntryType.Certificate;
+                        lt.Type = (byte)LookupEntryType.X509Certificate;
                         lt.Data = _secData.KeypairCertData[keyPairIndex];
                         lt.Addr = GetLookupEntryAddr() - lt.Length;
 
@@ -2019,15 +2019,15 @@ namespace NxpLpc55S69.NxpLpc55S6x
         #endregion       
         private void InitRuntimeTable()
         {
-            _secData.SymmKeySrc = new SymmKeySource[NxpLpc55S6xHelper.MAX_SYMMKEY_COUNT];
-            _secData.SymmKeyData = new byte[NxpLpc55S6xHelper.MAX_SYMMKEY_COUNT][];
+            _secData.SymmKeySrc = new SymmKeySource[AlgoConst.NUMBER_OF_SYMM_KEYS];
+            _secData.SymmKeyData = new byte[AlgoConst.NUMBER_OF_SYMM_KEYS][];
 
             _secData.IsKeypairEnabled = new[] { Keypair1Enabled, Keypair2Enabled, Keypair3Enabled, Keypair4Enabled, Keypair5Enabled };
             _secData.KeypairSource = new[] { Keypair1Source, Keypair2Source, Keypair3Source, Keypair4Source, Keypair5Source };
             _secData.KeypairType = new[] { Keypair1Type, Keypair2Type, Keypair3Type, Keypair4Type, Keypair5Type };
-            _secData.KeypairPublic = new byte[NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT][];
-            _secData.KeypairRsaPublicModulus = new byte[NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT][];
-            _secData.KeypairRsaPublicExponent = new byte[NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT][];
+            _secData.KeypairPublic = new byte[AlgoConst.NUMBER_OF_KEYPAIRS][];
+            _secData.KeypairRsaPublicModulus = new byte[AlgoConst.NUMBER_OF_KEYPAIRS][];
+            _secData.KeypairRsaPublicExponent = new byte[AlgoConst.NUMBER_OF_KEYPAIRS][];
             _secData.IsKeypairCertEnabled = new[] { Keypair1Enabled && (YesNo.Yes == ProvisionCertificate1), Keypair2Enabled && (YesNo.Yes == ProvisionCertificate2),
                                                     Keypair3Enabled && (YesNo.Yes == ProvisionCertificate3), Keypair4Enabled && (YesNo.Yes == ProvisionCertificate4),
                                                     Keypair5Enabled && (YesNo.Yes == ProvisionCertificate5)};
@@ -2044,7 +2044,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
 
             // A signing handle is taken only from the key that matches the selected signature
             // type. Any other type leaves the handle null.
-            for (int i = 0; i < NxpLpc55S6xHelper.MAX_KEYPAIR_CERT_COUNT; i++)
+            for (int i = 0; i < AlgoConst.NUMBER_OF_KEYPAIRS; i++)
             {
                 switch (_certSignatureType[i])
                 {
@@ -2060,9 +2060,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
                 }
             }
 
-            _secData.KeypairCertData = new byte[NxpLpc55S6xHelper.MAX_KEYPAIR_COUNT][];
+            _secData.KeypairCertData = new byte[AlgoConst.NUMBER_OF_KEYPAIRS][];
             _secData.IsUserCertEnabled = new[] { UserCertificate1Enabled, UserCertificate2Enabled };
-            _secData.UserCertData = new byte[NxpLpc55S6xHelper.MAX_USERCERT_COUNT][];
+            _secData.UserCertData = new byte[AlgoConst.NUMBER_OF_USERCERT][];
 
             _secData.IsRuntimeTblHashEnabled = false;
             _secData.RuntimeTblStartAddr = 0;
@@ -2286,7 +2286,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             // --------------------------------------------------------------------------
             //                   Check if runtime table is empty
             // --------------------------------------------------------------------------
-            for (UInt32 index = 0; index < NxpLpc55S6xHelper.MAX_SYMMKEY_COUNT; index++)
+            for (UInt32 index = 0; index < AlgoConst.NUMBER_OF_SYMM_KEYS; index++)
             {
                 // The table must receive at least one key or certificate. Otherwise the write step
                 // would fail on an empty list.
