@@ -74,6 +74,10 @@ namespace Example
             BaseAlgo algo = algoName == "secure" ? new NxpLpc55S69.NxpLpc55S6x.AlgoLpc55S6x() : new AlgoNxpLPC55S69.AlgoNxpLPC55S69();
             algo.FpgaApi = head;
             algo.DutId = 1;
+            if (algo is IDriverUseCaseDefinitions definitions)
+            {
+                algo.HsmCall = new Pkcs11HsmCall(definitions);
+            }
             try
             {
                 var pending = settings.Where(s => !Apply(algo, algo, s.Key, s.Value)).ToList();

@@ -61,7 +61,7 @@ namespace AlgoFoundation
             {
                 Attr(CKA.CKA_CLASS, CKO.CKO_SECRET_KEY),
                 Attr(CKA.CKA_KEY_TYPE, CKK.CKK_AES),
-                Attr(CKA.CKA_TOKEN, true),
+                Attr(CKA.CKA_TOKEN, false),
                 Attr(CKA.CKA_ENCRYPT, true),
                 Attr(CKA.CKA_DECRYPT, true),
                 Attr(CKA.CKA_SIGN, true),
@@ -82,7 +82,7 @@ namespace AlgoFoundation
             {
                 Attr(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY),
                 Attr(CKA.CKA_KEY_TYPE, CKK.CKK_EC),
-                Attr(CKA.CKA_TOKEN, true),
+                Attr(CKA.CKA_TOKEN, false),
                 Attr(CKA.CKA_SIGN, true),
                 Attr(CKA.CKA_EC_PARAMS, CurveParameters(curveOid))
             };
@@ -92,7 +92,7 @@ namespace AlgoFoundation
         {
             return new List<IObjectAttribute>
             {
-                Attr(CKA.CKA_TOKEN, true),
+                Attr(CKA.CKA_TOKEN, false),
                 Attr(CKA.CKA_VERIFY, true),
                 Attr(CKA.CKA_EC_PARAMS, CurveParameters(curveOid))
             };
@@ -102,7 +102,7 @@ namespace AlgoFoundation
         {
             return new List<IObjectAttribute>
             {
-                Attr(CKA.CKA_TOKEN, true),
+                Attr(CKA.CKA_TOKEN, false),
                 Attr(CKA.CKA_SIGN, true),
                 Attr(CKA.CKA_SENSITIVE, !extractable),
                 Attr(CKA.CKA_EXTRACTABLE, extractable)
@@ -115,7 +115,7 @@ namespace AlgoFoundation
             {
                 Attr(CKA.CKA_CLASS, CKO.CKO_PUBLIC_KEY),
                 Attr(CKA.CKA_KEY_TYPE, CKK.CKK_RSA),
-                Attr(CKA.CKA_TOKEN, true),
+                Attr(CKA.CKA_TOKEN, false),
                 Attr(CKA.CKA_VERIFY, true)
             };
         }
@@ -124,7 +124,7 @@ namespace AlgoFoundation
         {
             return new List<IObjectAttribute>
             {
-                Attr(CKA.CKA_TOKEN, true),
+                Attr(CKA.CKA_TOKEN, false),
                 Attr(CKA.CKA_VERIFY, true),
                 Attr(CKA.CKA_MODULUS_BITS, modulusBits),
                 Attr(CKA.CKA_PUBLIC_EXPONENT, new byte[] { 0x01, 0x00, 0x01 })
@@ -135,7 +135,7 @@ namespace AlgoFoundation
         {
             var attributes = new List<IObjectAttribute>
             {
-                Attr(CKA.CKA_TOKEN, true),
+                Attr(CKA.CKA_TOKEN, false),
                 Attr(CKA.CKA_SIGN, true),
                 Attr(CKA.CKA_SENSITIVE, !generate),
                 Attr(CKA.CKA_EXTRACTABLE, generate)

@@ -243,7 +243,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             // Fails fast if the device does not answer, before any flash is read or written; a
             // failed ping skips straight to the unusable-state handling below.
             int ret = _data.Packetizer.Ping(3, 200);            
-            if (ret != (int)(AlgoErrCode.ERROR_OK))
+            if (ret != 0)
             {
                 err = AlgoErrCode.ERROR_PING_COMMAND;
             }
