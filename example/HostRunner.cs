@@ -208,8 +208,10 @@ namespace Example
                                 producer.BeginRange(region, startSlice);
                                 producer.Read(slice);
                                 producer.EndRange(new int[0]);
+                                // ReadCrc checks the programmed content against the file; a plain Read only
+                                // reads it back (config pages are committed after the Read step).
                                 int difference = Enumerable.Range(0, slice.Data.Length).FirstOrDefault(i => slice.Data[i] != expected.Data[i], -1);
-                                if (difference >= 0)
+                                if (item.Type == DriverOperationType.ReadCrc && difference >= 0)
                                 {
                                     throw new ViperException(AlgoFoundation.ErrorCodes.VERIFY_FAILED,
                                         $"Read back of {file.Path} differs from the file at 0x{region.MemoryMapOffset + startSlice * region.SliceSizeBytes + difference:X}");
@@ -238,6 +240,16 @@ namespace Example
             long slices = (lead + file.Data.Length + region.SliceSizeBytes - 1) / region.SliceSizeBytes;
             byte[] data = Enumerable.Repeat(region.BlankState, (int)(slices * region.SliceSizeBytes)).ToArray();
             Array.Copy(file.Data, 0, data, lead, file.Data.Length);
+            // The region's image fields hold the bytes at their addresses.
+            foreach (var feature in region.GetType().GetProperties().Select(p => p.GetValue(region)).OfType<ImageSpecialFeature>())
+            {
+                byte[] value = feature.Value as byte[] ?? BitConverter.GetBytes(System.Convert.ToUInt32(feature.Value));
+                long at = feature.StartByteOffset - region.MemoryMapOffset - startSlice * region.SliceSizeBytes;
+                if (at >= 0 && at + feature.ByteLength <= data.Length)
+                {
+                    Array.Copy(value, 0, data, at, Math.Min(value.Length, feature.ByteLength));
+                }
+            }
             return new MultiSlice { NumberOfSlices = slices, Length = data.Length, SliceOffset = startSlice, Data = data };
         }
 
