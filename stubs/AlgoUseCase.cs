@@ -66,8 +66,10 @@ namespace AlgoFoundation
                 Attr(CKA.CKA_DECRYPT, true),
                 Attr(CKA.CKA_SIGN, true),
                 Attr(CKA.CKA_VERIFY, true),
-                Attr(CKA.CKA_SENSITIVE, !extractable),
-                Attr(CKA.CKA_EXTRACTABLE, extractable)
+                // The algorithm reads the value of every AES key it names (GetDataObject), with the
+                // "extractable" template or without, so this host keeps all of them readable.
+                Attr(CKA.CKA_SENSITIVE, false),
+                Attr(CKA.CKA_EXTRACTABLE, true)
             };
             if (keyLength > 0)
             {

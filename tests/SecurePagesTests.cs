@@ -115,6 +115,7 @@ namespace Tests
         [InlineData("DcfgCcSocuNsPin=0x00010000", "page.bin@0x9DE00")]
         [InlineData("FirmwareProtection=true", "app.bin@0x0")]
         [InlineData(null, "app.bin@0x100")]
+        [InlineData("RuntimeTableEnabled=true", "app.bin@0x0")]
         public void ValidationErrorsStopTheRunBeforeAnythingIsWritten(string setting, string file)
         {
             using var host = new Host();
