@@ -171,16 +171,14 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         //Check if given ID is valid memory Id, returns true/false
         public virtual bool ValidateMemoryId(uint memId)
         {
+            // Internal flash and internal SRAM are both memory 0.
             if (memId == (uint) BlMemoryID.kMemoryInternal
-                || memId == (uint) BlMemoryID.kMemoryQuadSpi0
                 || memId == (uint) BlMemoryID.kMemoryQuadSpi0
                 || memId == (uint) BlMemoryID.kMemorySemcNor
                 || memId == (uint) BlMemoryID.kMemoryFlexSpiNor
                 || memId == (uint) BlMemoryID.kMemorySpifiNor
-                || memId == (uint) BlMemoryID.kMemoryInternal
                 || memId == (uint) BlMemoryID.kMemorySDCard
-                || memId == (uint) BlMemoryID.kMemoryMMCCard
-                || memId == (uint) BlMemoryID.kMemoryInternal)
+                || memId == (uint) BlMemoryID.kMemoryMMCCard)
             {
                 return true;
             }
