@@ -11,7 +11,6 @@ namespace DataIO.Viper.DriverInterface.Driver
     public interface IOperation
     {
         bool Enabled { get; set; }
-        string Name { get; }
         bool Validate(Collection<DriverValidationError> errors);
     }
 
