@@ -99,6 +99,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AConfigurationPageThatCannotBeReadIsRefusedBeforeAnythingIsWritten()
+        {
+            using var host = new Host();
+
+            var (code, output) = host.Run("--set", "CmpaAddress=0xA0000", host.File("a.bin", Host.Pattern(512, 11)) + "@0x0");
+
+            Assert.Equal(1, code);
+            Assert.Contains("TEST_FAILURE", output);
+            Assert.All(host.Chip.Memory.Take(512), b => Assert.Equal(0, b));
+        }
+
+        [Fact]
         public void EmptySocketTestTellsAnEmptySocketFromAChip()
         {
             using var host = new Host();

@@ -73,8 +73,7 @@ namespace AlgoNxpLPC55S69
             // read fails; PageSize is assumed to be a whole page.
             byte[] dataIn = new byte[_params.PageSize];
             ISPReadMemory rm = new ISPReadMemory(_data.Packetizer);
-            // A failed read of any CFPA page throws at once, unlike the CMPA read below, whose
-            // failure leaves pageBlank as it was.
+            // A failed read of any of the four pages throws at once.
             if (rm.Execute(_params.CfpaScratchAddress, (uint)_params.PageSize, 0))
             {
                 List<UInt32> respValues = rm.GetResponseValues();
@@ -139,8 +138,6 @@ namespace AlgoNxpLPC55S69
             if (pageBlank)
             {
                 ISPReadMemory rmCmpa = new ISPReadMemory(_data.Packetizer);
-                // If this read fails no exception is raised and pageBlank stays true from the CFPA
-                // checks, so the step can pass without the CMPA page having been read.
                 if (rmCmpa.Execute(_params.CmpaAddress, (uint) _params.PageSize, 0)) 
                 {
                     List<UInt32> respValues = rmCmpa.GetResponseValues();
@@ -149,11 +146,15 @@ namespace AlgoNxpLPC55S69
                     pageBlank = NxpLPC55S69Helper.CheckPageIsEmpty(respValues, dataIn, (int)_params.PageSize, "CMPA");
                     NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Debug, String.Format("CMPA Page at address 0x{0:X}", _params.CmpaAddress));
                 }
+                else
+                {
+                    throw new ViperException(ErrorCodes.TEST_FAILURE, String.Format("DUT{0}: Error while reading CMPA Page.", _params.DutId));
+                }
 
             }//end of pageBlank
 
-            // This is the only place a non-blank page is reported; reading problems for CFPA are
-            // thrown earlier with TEST_FAILURE instead.
+            // This is the only place a non-blank page is reported; reading problems are thrown
+            // earlier with TEST_FAILURE instead.
             if (!pageBlank)
             {
                 throw new ViperException(ErrorCodes.BLANK_CHECK_FAILURE, String.Format(" DUT{0}: Blank Check for CMPA or CFPA SCRATCH or CFPA PING or CFPA PONG pages failed.", _params.DutId));
