@@ -116,6 +116,7 @@ namespace Tests
         [InlineData("FirmwareProtection=true", "app.bin@0x0")]
         [InlineData(null, "app.bin@0x100")]
         [InlineData("RuntimeTableEnabled=true", "app.bin@0x0")]
+        [InlineData("RuntimeTableEnabled=true UserKey=GeneratedInHSM SymmKey1Enabled=true", "app.bin@0x0")]
         public void ValidationErrorsStopTheRunBeforeAnythingIsWritten(string setting, string file)
         {
             using var host = new Host();
@@ -123,7 +124,7 @@ namespace Tests
             host.File("app.bin", Host.Pattern(512, 26));
             string folder = System.IO.Path.GetDirectoryName(host.Device);
 
-            string[] set = setting == null ? new string[0] : new[] { "--set", setting };
+            string[] set = setting == null ? new string[0] : setting.Split(' ').SelectMany(s => new[] { "--set", s }).ToArray();
             var (code, output) = host.Run(Secure(host, set.Append(System.IO.Path.Combine(folder, file)).ToArray()));
 
             Assert.Equal(2, code);

@@ -2290,7 +2290,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             {
                 // The table must receive at least one key or certificate. Otherwise the write step
                 // would fail on an empty list.
-                if (_symmKeyOrigEnabled[index] || _symmKey108Enabled[index] || _symmKey38BEnabled[index])
+                if (SymmetricKeysEnabled && (_symmKeyOrigEnabled[index] || _symmKey108Enabled[index] || _symmKey38BEnabled[index]))
                 {
                     all_runtime_table_config_empty = false;
                 }
