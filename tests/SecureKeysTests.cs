@@ -137,20 +137,25 @@ namespace Tests
             Assert.Equal(16, chip.KeyStore[8].Length);
         }
 
-        [Fact]
-        public void AnSb21ImageGoesThroughReceiveSbFile()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AnSb21ImageGoesThroughReceiveSbFile(bool protect)
         {
             using var host = new Host();
             byte[] sbFile = Host.Pattern(1000, 35);
+            string[] protection = protect ? new[] { "FirmwareProtection=true", "PrinceRegion0=true" } : new string[0];
 
-            var (code, _) = RunSecure(host, "ImageType=EncSignedImage", "SbKey=ProvidedByUser", "SbKeyByUser=@" + host.File("sb.key", Host.Pattern(32, 36)),
-                "SecureBootCfg=0x40000000", "Rotkh=" + Convert.ToHexString(Host.Pattern(32, 37)),
-                host.File("app.sb2", sbFile) + "@0x0", host.File("cmpa.bin", new byte[512]) + "@0x9E400");
+            var (code, _) = RunSecure(host, protection.Concat(new[] { "ImageType=EncSignedImage", "SbKey=ProvidedByUser",
+                "SbKeyByUser=@" + host.File("sb.key", Host.Pattern(32, 36)), "SecureBootCfg=0x40000000", "Rotkh=" + Convert.ToHexString(Host.Pattern(32, 37)),
+                host.File("app.sb2", sbFile) + "@0x0", host.File("cmpa.bin", new byte[512]) + "@0x9E400" }).ToArray());
 
             Assert.Equal(0, code);
             var chip = host.Chip;
             Assert.Equal(sbFile, Assert.Single(chip.SbImages));
             Assert.All(chip.Memory.Take(sbFile.Length), b => Assert.Equal(0, b));
+            // A protected image shorter than a PRINCE sub-region still gets its whole first 8 KiB.
+            Assert.Equal(protect ? 1u : 0u, BitConverter.ToUInt32(chip.Memory, 0x9E400 + 36));
         }
 
         [Fact]

@@ -71,9 +71,9 @@ namespace NxpLpc55S69.NxpLpc55S6x
             }
 
             UInt32 currAddr = startAddress;
-            // The length is rounded down to whole 8 KiB sectors. For example, 20000 bytes becomes
-            // 16384, and anything below 8192 becomes zero.
-            UInt32 currDataLength = dataLength / 8192 * 8192;
+            // The length is rounded up to whole 8 KiB sectors. For example, 20000 bytes becomes
+            // 24576, and anything from 1 to 8192 becomes 8192.
+            UInt32 currDataLength = (dataLength + 8191) / 8192 * 8192;
 
             for (int i = 0; i < regAddr.Count; i++)
             {
