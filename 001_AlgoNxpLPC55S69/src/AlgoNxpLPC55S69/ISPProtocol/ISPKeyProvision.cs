@@ -232,8 +232,9 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 						keyResponse.keyByteCount = BitConverter.ToUInt32(p, 8);
 
                         // A generic response in place of the key response means the device refused
-                        // the data phase. status stays nonzero in that case, so no data is sent
-                        // and SendTo returns false.
+                        // the data phase. status is set nonzero first and stays so in that case, so
+                        // no data is sent and SendTo returns false.
+                        status = 1;
                         if (ProcessKeyResponse(keyResponse))
                         {
                             NxpLPC55S69Helper.Initialize(p, (byte)CmdReadWrite.kPayloadBytePadding);
