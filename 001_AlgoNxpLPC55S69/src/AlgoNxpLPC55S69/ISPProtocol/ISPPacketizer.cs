@@ -564,6 +564,8 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                     break;
                 }
 
+                // A byte that is not the start byte does not count as a successful read.
+                status = (int)GenericStatus.kStatus_Timeout;
                 System.Threading.Thread.Sleep(1);
                 retries++;
             }
