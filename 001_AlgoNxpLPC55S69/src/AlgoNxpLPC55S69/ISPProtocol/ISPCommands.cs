@@ -670,10 +670,9 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
                     break;
                 case PropertyTag.kPropertyTag_ReservedRegions:
-                    // Each region needs a start and end word. This check compares against twice
-                    // the parameter count while the loop uses half of it, so the two rules
-                    // disagree on how the count is meant.
-                    if ((m_responseValues.Count - 1) == (packet.commandPacket.parameterCount*2))
+                    // Each region needs a start and end word, so the words after the status must
+                    // come in whole pairs.
+                    if ((m_responseValues.Count - 1) == (packet.commandPacket.parameterCount/2*2))
                     {
                         uint reservedRegionCount = (uint) (packet.commandPacket.parameterCount/2);
                         uint regionNum = 0;
@@ -703,7 +702,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                     {
                         m_responseDetails =
                             string.Format("Error: Reserved Regions. Parameters expected {0}, parameters received {1}",
-                                1 + (packet.commandPacket.parameterCount*2), m_responseValues.Count);
+                                1 + (packet.commandPacket.parameterCount/2*2), m_responseValues.Count);
                     }
                     break;
 
