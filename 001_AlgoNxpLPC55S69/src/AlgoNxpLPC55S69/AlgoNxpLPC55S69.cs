@@ -381,23 +381,27 @@ namespace AlgoNxpLPC55S69
             bool success = false; //assume result is pass...
 
             PowerUp.Run();
-
-            // The setup operation must run before pinging, as it configures the link the
-            // packetizer uses.
-            PreRegionOperations.Single(x => (x is NxpLPC55S69MicroblazeSetup && x.Enabled) == true).Run();
-
-            // Three attempts with a 200 parameter; any non-zero status counts as a device
-            // responding.
-            int communicationStatusMsg = NxpLpc55S69Data.Packetizer.Ping(3, 200);
-
-            if (communicationStatusMsg != 0000)
+            try
             {
-                AlgoPhy.FpgaDesign.Logger.Info(" *** Dut{0}: NxpLPC55S69Algo - Empty Socket Test failed. *** ", DutId);
-                success = true;
-            }
+                // The setup operation must run before pinging, as it configures the link the
+                // packetizer uses.
+                PreRegionOperations.Single(x => (x is NxpLPC55S69MicroblazeSetup && x.Enabled) == true).Run();
 
-            // Power is always turned off before returning, whatever the ping result.
-            PowerDown.Run();
+                // Three attempts with a 200 parameter; any non-zero status counts as a device
+                // responding.
+                int communicationStatusMsg = NxpLpc55S69Data.Packetizer.Ping(3, 200);
+
+                if (communicationStatusMsg != 0000)
+                {
+                    AlgoPhy.FpgaDesign.Logger.Info(" *** Dut{0}: NxpLPC55S69Algo - Empty Socket Test failed. *** ", DutId);
+                    success = true;
+                }
+            }
+            finally
+            {
+                // Power is always turned off before returning, whatever the ping result.
+                PowerDown.Run();
+            }
 
             AlgoPhy.FpgaDesign.Logger.Info(" *** Dut{0}: NxpLPC55S69Algo - End Empty Socket Test, --- >>> Result {1}  <<< --- *** ", DutId, success);
             return success;

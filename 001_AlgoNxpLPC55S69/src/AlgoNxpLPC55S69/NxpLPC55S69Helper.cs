@@ -142,7 +142,7 @@ namespace AlgoNxpLPC55S69
             if (resultSize >= 1)
                 return sizeInBytes % 1024 != 0 ? resultSize.ToString("0.### KB") : resultSize.ToString("0.# KB");
 
-            return resultSize.ToString("# bytes");
+            return BytesLeft.ToString("0 bytes");
 
         }
 

@@ -45,8 +45,8 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         {
             var status = false;
 
-            if (((address < 0x9DE00) && (address % 4 == 0) || (address >= 0x20000000) && (address < 0x30000000))
-                && (byteCount % 4 == 0))
+            if (((address < 0x9DE00) || (address >= 0x20000000) && (address < 0x30000000))
+                && (address % 4 == 0) && (byteCount % 4 == 0))
             {
                 StartAddress = address;
                 ByteCount = byteCount;

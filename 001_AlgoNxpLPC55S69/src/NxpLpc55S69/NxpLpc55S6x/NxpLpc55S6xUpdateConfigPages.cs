@@ -335,8 +335,8 @@ namespace NxpLpc55S69.NxpLpc55S6x
                 {
                     if (bufCmpa[i] != bufCmpa2[i])
                     {
-                        Logger.Error(" DUT{0}: Verifying CMPA failed with error {1}.", _params.DutId, err);
                         err = AlgoErrCode.ERROR_VERIFY_FAILED;
+                        Logger.Error(" DUT{0}: Verifying CMPA failed with error {1}.", _params.DutId, err);
                         goto exit_processing;
                     }
                 }
