@@ -198,7 +198,8 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
         /// <summary>
         /// Returns true only if the command, any data phase and the final generic response all
-        /// succeed. A nonzero transport status skips every later step.
+        /// went through; the device's status is left in the response values for the caller. A
+        /// nonzero transport status skips every later step.
         /// </summary>
         public override bool SendTo()
         {
@@ -296,8 +297,8 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                         break;
                 }
 
-                // Only a clean transfer reaches the generic response check, and its verdict
-                // decides the return value.
+                // Only a clean transfer reaches the generic response check, which records the
+                // device's status in the response values that the callers check.
                 if (status == 0)
                 {
                     GenericResponsePacket packet = new GenericResponsePacket();
