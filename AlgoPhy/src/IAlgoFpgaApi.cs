@@ -10,6 +10,6 @@ namespace AlgoPhy
         void VioPowerUp(float volts);
         void VccPowerDown();
         void VioPowerDown();
-        void UART_Setup(int baudRate, int dataFormat);
+        void UART_Setup(int baudRate, UART_DATA_FORMAT dataFormat);
     }
 }

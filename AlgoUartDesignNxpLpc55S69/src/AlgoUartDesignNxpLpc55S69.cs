@@ -257,8 +257,7 @@ namespace AlgoUartDesignNxpLpc55S69
             _api.MBWriteMemory((uint)bytesCount, MbRegister.MB_DATA_LENGTH);
             _api.MBWriteMemory(MbConstants.MB_DATA_ADDRESS, MbRegister.MB_ADDRESS);
             _api.MBWriteMemory(MbCommands.MB_UART_WRITE, MbRegister.MB_COMMAND_WORD);
-            int ok = MBGetStatusWord(1000);
-            return ok;
+            return MBGetStatusWord(1000);
         }
 
         /// <summary>

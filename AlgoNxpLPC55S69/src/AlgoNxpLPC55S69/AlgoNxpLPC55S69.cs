@@ -411,8 +411,7 @@ namespace AlgoNxpLPC55S69
         {
             var processStart = Convert.ToInt32(JobProcessEnum);
 
-            bool securityProgrammingEnabled = (processStart == Convert.ToInt32(JobSecureProcessLPC.WriteKeysOnly) || processStart == Convert.ToInt32(JobSecureProcessLPC.WriteKeysAndData));
-            return securityProgrammingEnabled;
+            return processStart == Convert.ToInt32(JobSecureProcessLPC.WriteKeysOnly) || processStart == Convert.ToInt32(JobSecureProcessLPC.WriteKeysAndData);
         }
 
         #region Algo Footnote

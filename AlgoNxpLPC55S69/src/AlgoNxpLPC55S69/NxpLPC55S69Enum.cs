@@ -70,16 +70,16 @@ namespace AlgoNxpLPC55S69
         /// <summary>
         /// Values are ANSI color codes, so each debug level prints in its own color.
         /// </summary>
-        All = (short)DebugColorCodes.WHITE,
-        Debug = (short)DebugColorCodes.GREEN,
-        Info = (short)DebugColorCodes.LIGHT_BLUE,
-        Warning = (short)DebugColorCodes.YELLOW,
-        Error = (short)DebugColorCodes.LIGHT_RED,
-        Critical = (short)DebugColorCodes.RED,
-        Mandatory = (short)DebugColorCodes.MAGENTA,
-        Tracing = (short)DebugColorCodes.CYAN,
-        Debugging = (short)DebugColorCodes.LIGHT_CYAN,
-        Verbose = (short)DebugColorCodes.LIGHT_MAGENTA
+        All = DebugColorCodes.WHITE,
+        Debug = DebugColorCodes.GREEN,
+        Info = DebugColorCodes.LIGHT_BLUE,
+        Warning = DebugColorCodes.YELLOW,
+        Error = DebugColorCodes.LIGHT_RED,
+        Critical = DebugColorCodes.RED,
+        Mandatory = DebugColorCodes.MAGENTA,
+        Tracing = DebugColorCodes.CYAN,
+        Debugging = DebugColorCodes.LIGHT_CYAN,
+        Verbose = DebugColorCodes.LIGHT_MAGENTA
     }
     
     /// <summary>

@@ -43,23 +43,23 @@ namespace AlgoNxpLPC55S69
 
             NxpLPC55S69Helper.EnterISPMode(_api);
 
-            var mbVersion = new byte[64];
+            var mbVersion = new byte[NxpLPC55S69Const.MBAPP_VERSION_SIZE];
 
             // Takes the 64 bytes at offset 48 of the byte code and logs them as ASCII text. The
             // byte code must be at least 112 bytes long.
-            Array.Copy(_params.AlgoUartDesignNxpLpc55S69.GetByteCode(), 48, mbVersion, 0, mbVersion.Length);
+            Array.Copy(_params.AlgoUartDesignNxpLpc55S69.GetByteCode(), NxpLPC55S69Const.MBAPP_VERSION_ADDR, mbVersion, 0, mbVersion.Length);
 
             Logger.Info("DUT{0}: Microblaze Version: {1}", _params.DutId, Encoding.ASCII.GetString(mbVersion));
 
             // The byte code must be loaded before the handshake, because the handshake talks to
             // the code just loaded.
-            MicroBlazeHandler.LoadByteCode((IMicroBlaze)_params.AlgoUartDesignNxpLpc55S69, (IAlgoFpgaApi)_api);
+            MicroBlazeHandler.LoadByteCode(_params.AlgoUartDesignNxpLpc55S69, _api);
 
             _params.AlgoUartDesignNxpLpc55S69.HandshakeWithMbCodeAtStartup();
             
             Logger.Info("DUT{0}: Setting UART BaudRate at {1}.", _params.DutId, _params.BaudRate);
 
-            ((IAlgoFpgaApi)_api).UART_Setup(_params.BaudRate, 3);
+            _api.UART_Setup(_params.BaudRate, UART_DATA_FORMAT.UART_8N1);
 
             // EX7 is driven as RST during ISP entry and only becomes UART RX here, so this must
             // come after EnterISPMode.

@@ -27,8 +27,8 @@ namespace AlgoNxpLPC55S69
         {
             NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Info, $"DUT{_params.DutId} - Entering PowerDownOperation");
 
-            ((IAlgoFpgaApi)_api).VccPowerDown();
-            ((IAlgoFpgaApi)_api).VioPowerDown();
+            _api.VccPowerDown();
+            _api.VioPowerDown();
 
             NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Info, $"DUT{_params.DutId} - Leaving PowerDownOperation");
         }

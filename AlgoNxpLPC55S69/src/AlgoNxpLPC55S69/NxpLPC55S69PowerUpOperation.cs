@@ -38,17 +38,17 @@ namespace AlgoNxpLPC55S69
         {
             NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Info, $" Dut {_params.DutId} - Entering {System.Reflection.MethodBase.GetCurrentMethod().Name} ");
 
-            ((IAlgoFpgaApi) _api).SetPin("EX5", true);  //POR
-            ((IAlgoFpgaApi) _api).SetPin("EX6", true);  //ISP
-            ((IAlgoFpgaApi) _api).SetPin("EX7", true);  //RST
-            ((IAlgoFpgaApi) _api).SetPin("EX9", true);  //TRST
-            ((IAlgoFpgaApi) _api).SetPin("EX17", false); //FBOOT
+            _api.SetPin("EX5", true);  //POR
+            _api.SetPin("EX6", true);  //ISP
+            _api.SetPin("EX7", true);  //RST
+            _api.SetPin("EX9", true);  //TRST
+            _api.SetPin("EX17", false); //FBOOT
 
             // Lets the pin levels settle before power is applied.
             System.Threading.Thread.Sleep(20);
 
-            ((IAlgoFpgaApi) _api).VccPowerUp(VccVoltage);
-            ((IAlgoFpgaApi) _api).VioPowerUp(VioVoltage);
+            _api.VccPowerUp(VccVoltage);
+            _api.VioPowerUp(VioVoltage);
 
             Logger.Info("DUT{0} - Do PowerUp VCC:{1:f} - VCCio:{2:f} ", _params.DutId, VccVoltage, VioVoltage);
             // Gives the supplies time to settle before the next operation, ISP entry, starts

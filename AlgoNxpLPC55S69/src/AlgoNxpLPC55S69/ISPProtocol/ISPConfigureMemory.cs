@@ -29,7 +29,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 cfgBlockAddress = blockAddress;
                 m_memoryIdorIndex = memoryId;
                 m_responseValues = new List<uint>();
-                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_ConfigureMemory, (byte)0, m_memoryIdorIndex, cfgBlockAddress);
+                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_ConfigureMemory, 0, m_memoryIdorIndex, cfgBlockAddress);
                 CmdPacket.Packetizer = Packetizer;
                 status = true;
             }

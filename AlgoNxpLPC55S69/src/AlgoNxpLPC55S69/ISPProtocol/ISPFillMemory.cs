@@ -52,7 +52,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 ByteCount = byteCount;
                 Pattern = pattern;
                 m_responseValues = new List<uint>();
-                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_FillMemory, (byte)0, StartAddress, ByteCount, Pattern);
+                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_FillMemory, 0, StartAddress, ByteCount, Pattern);
                 CmdPacket.Packetizer = Packetizer;
                 status = true;
             }

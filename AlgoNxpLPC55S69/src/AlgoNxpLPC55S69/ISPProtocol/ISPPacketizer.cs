@@ -417,9 +417,9 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             // send the start byte and packet type"
             buffer[0] = (byte)FramingPacketConstants.kFramingPacketStartByte;
-            buffer[1] = (byte)(packetType == PacketType.kPacketType_Command
+            buffer[1] = packetType == PacketType.kPacketType_Command
                                   ? (byte)FramingPacketConstants.kFramingPacketType_Command
-                                  : (byte)FramingPacketConstants.kFramingPacketType_Data);
+                                  : (byte)FramingPacketConstants.kFramingPacketType_Data;
 
             // Add length
             buffer[2] = (byte)(byteCount & 0xff);
@@ -445,7 +445,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
 
             // The saved copy lets wait_for_ack_packet rebuild the exact frame on NAK without the
             // caller's buffer.
-            System.Buffer.BlockCopy(packet, 0, m_serialContext.framingPacket.data, 0, (int) byteCount);
+            System.Buffer.BlockCopy(packet, 0, m_serialContext.framingPacket.data, 0, byteCount);
 
             // Write framing packet
             status = Write(buffer, buffer.Length);
@@ -810,8 +810,8 @@ namespace AlgoNxpLPC55S69.ISPProtocol
             byte[] buffer = new byte[IspProtocolConstants.FramingPacketHeaderSize];
             buffer[0] = packet.header.startByte;
             buffer[1] = packet.header.packetType;
-            buffer[2] = (byte)(((ushort)packet.length) & 0xff);
-            buffer[3] = (byte)((((ushort)packet.length) >> 8) & 0xff);
+            buffer[2] = (byte)(packet.length & 0xff);
+            buffer[3] = (byte)((packet.length >> 8) & 0xff);
             buffer[4] = (byte)(packet.crc16 & 0xff);
             buffer[5] = (byte)((packet.crc16 >> 8) & 0xff);
 

@@ -122,7 +122,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
                 InData = new byte[ByteCount];
                 NxpLPC55S69Helper.Initialize(InData, 0xFF);
                 MemoryIdOrIndex = memoryId;
-                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_ReadMemory, (byte)0, StartAddress, ByteCount, MemoryIdOrIndex);
+                CmdPacket = new ISPCmdPacket((byte)CmdTAGs.kCommandTag_ReadMemory, 0, StartAddress, ByteCount, MemoryIdOrIndex);
                 CmdPacket.Packetizer = Packetizer;
                 status = true;
 

@@ -180,20 +180,20 @@ namespace NxpLpc55S69.NxpLpc55S6x {
 
          // CMPA
          NxpLpc55S6XCmpa = new NxpLpc55S6xCmpaMemoryRegion("CMPA", CmpaAddress, tempExtras, NxpLpc55S69Param, NxpLpc55S6xSecurityData);
-         ((MemoryRegionV3)NxpLpc55S6XCmpa).BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         ((MemoryRegionV3)NxpLpc55S6XCmpa).Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
-         ((MemoryRegionV3)NxpLpc55S6XCmpa).Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         ((MemoryRegionV3)NxpLpc55S6XCmpa).Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCmpa.BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
+         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
+         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
          // The CMPA and CFPA regions share one extras dictionary; code flash gets its own, with
          // the SpecialData flag.
          MemoryRegions.Add(NxpLpc55S6XCmpa);
 
          // CFPA
          NxpLpc55S6XCfpa = new NxpLpc55S6xCfpaMemoryRegion("CFPA", CfpaScratchAddress, tempExtras, NxpLpc55S69Param, NxpLpc55S6xSecurityData);
-         ((MemoryRegionV3)NxpLpc55S6XCfpa).BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         ((MemoryRegionV3)NxpLpc55S6XCfpa).Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
-         ((MemoryRegionV3)NxpLpc55S6XCfpa).Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         ((MemoryRegionV3)NxpLpc55S6XCfpa).Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCfpa.BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
+         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
+         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
          MemoryRegions.Add(NxpLpc55S6XCfpa);
          
          //******************************************************
@@ -207,7 +207,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
          // Covers all NumUserPages pages starting at address 0, so the region ends where the CFPA
          // scratch address begins.
          NxpLpc55S6XFlash = new NxpLpc55S6xMemRegion("Code Flash", NumUserPages, PageSize, 0, 0, PageSize, false, 0, tempExtras, NxpLpc55S6xSecurityData);
-         ((MemoryRegionV3)NxpLpc55S6XFlash).BlankCheckOperation.Add(new NxpLpc55S6xBlankCheck(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data, PageSize));
+         NxpLpc55S6XFlash.BlankCheckOperation.Add(new NxpLpc55S6xBlankCheck(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data, PageSize));
 
          // Regions are added in the order CMPA, CFPA, Code Flash; indices in enabledRegions refer
          // to this list.
@@ -220,9 +220,9 @@ namespace NxpLpc55S69.NxpLpc55S6x {
          //********************************
          //PROGRAM
          //********************************
-         ((MemoryRegionV3)NxpLpc55S6XFlash).Operations.Add(new NxpLpc55S6xWriteOperation(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
-         ((MemoryRegionV3)NxpLpc55S6XFlash).Operations.Add(new NxpLPC55S69ReadOperation(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data));
-         ((MemoryRegionV3)NxpLpc55S6XFlash).Operations.Add(new NxpLpc55S6xVerifyOperation(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XFlash.Operations.Add(new NxpLpc55S6xWriteOperation(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XFlash.Operations.Add(new NxpLPC55S69ReadOperation(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data));
+         NxpLpc55S6XFlash.Operations.Add(new NxpLpc55S6xVerifyOperation(FpgaApiMb3, NxpLpc55S69Param, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
 
          //**************************************************
          // POST REGION OPERATIONS (OPERATIONS AT Device Level)

@@ -151,7 +151,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
               1,
               512,
               0,
-              (byte)0,
+              0,
               512,
               false,
               memoryMapOffset,

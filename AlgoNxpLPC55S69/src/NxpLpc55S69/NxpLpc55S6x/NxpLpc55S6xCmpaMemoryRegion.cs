@@ -178,7 +178,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
     /// digest, ends at offset 0x1FF (511).
     /// </summary>
     public NxpLpc55S6xCmpaMemoryRegion(string name, long memoryMapOffset, IDictionary<string, string> regionFeature, NxpLPC55S69Helper.NxpLPC55S69Parameters param, NxpLpc55S6xSecurityData secData) :
-      base(name, 1L, 512L, 0x00000000L, (byte)0x00, 512L, false, memoryMapOffset, regionFeature)
+      base(name, 1L, 512L, 0x00000000L, 0x00, 512L, false, memoryMapOffset, regionFeature)
     {
       // Each offset is relative to param.CmpaAddress. The first sixteen words sit back to back at
       // 0x00–0x3F, and offsets 0x40–0x4F are left undescribed before ROTKH. The last argument is
@@ -261,7 +261,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
       // high half. For example, a low half of 0x1234 requires a high half of 0xEDCB, so 0xEDCB1234
       // passes. The cast to ushort keeps the complement to 16 bits so that it compares against the
       // shifted high half.
-      if (((uint)DcfgCcSocuPin.Value != 0x00000000) && (((uint)(((uint)DcfgCcSocuPin.Value & 0xFFFF0000) >> 16) & 0x0000FFFF) != (ushort)~((uint)DcfgCcSocuPin.Value & 0x0000FFFF)))
+      if (((uint)DcfgCcSocuPin.Value != 0x00000000) && (((((uint)DcfgCcSocuPin.Value & 0xFFFF0000) >> 16) & 0x0000FFFF) != (ushort)~((uint)DcfgCcSocuPin.Value & 0x0000FFFF)))
       {
         var msg = string.Format("Invalid 'DCFG_CC_SOCU_PIN' Register value 0x{0:X8}. Most significant 16 bits shall be inverse value of least significant 16 bits.", (uint)DcfgCcSocuPin.Value);
         errors.Add(new DriverValidationError(32, msg));
@@ -277,7 +277,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
 
       // This applies the same complement rule as the SOCU PIN check: zero is allowed, and
       // otherwise the high half must equal ~low within 16 bits.
-      if (((uint)DcfgCcSocuDflt.Value != 0x00000000) && ((((uint)(((uint)DcfgCcSocuDflt.Value & 0xFFFF0000) >> 16) & 0x0000FFFF) != (ushort)~((uint)DcfgCcSocuDflt.Value & 0x0000FFFF))))
+      if (((uint)DcfgCcSocuDflt.Value != 0x00000000) && ((((((uint)DcfgCcSocuDflt.Value & 0xFFFF0000) >> 16) & 0x0000FFFF) != (ushort)~((uint)DcfgCcSocuDflt.Value & 0x0000FFFF))))
       {
         var msg = string.Format("Invalid 'DCFG_CC_SOCU_DFLT' Register value 0x{0:X8}. Most significant 16 bits shall be inverse value of least significant 16 bits.", (uint)DcfgCcSocuDflt.Value);
         errors.Add(new DriverValidationError(32, msg));

@@ -234,7 +234,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
 
                 //execute WriteMemory command and write UART
                 ISPWriteMemory writeMemory = new ISPWriteMemory(_data.Packetizer, _params.AlgoUartDesignNxpLpc55S69,true);
-                if (!writeMemory.Execute(slice.Data, _startOffset, (uint)dataLength, 0))
+                if (!writeMemory.Execute(slice.Data, _startOffset, dataLength, 0))
                 {
                     Logger.Error(" DUT{0}: Programming operation failed to start.", _params.DutId);
                     retVal = AlgoErrCode.ERROR_PROGRAM_FAILED;

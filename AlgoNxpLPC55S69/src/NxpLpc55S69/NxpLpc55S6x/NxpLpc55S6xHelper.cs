@@ -304,7 +304,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             }
 
             //value of the PrinceRegion config word is 0x5000000<PrinceId> 
-            uint controlValue = (uint)0x50000000 + princeId;
+            uint controlValue = 0x50000000 + princeId;
 
             //use command fill-memory to write the PrinceRegion config word to 0x20007000
             ISPFillMemory cmdSetMemory1 = new ISPFillMemory(data.Packetizer);

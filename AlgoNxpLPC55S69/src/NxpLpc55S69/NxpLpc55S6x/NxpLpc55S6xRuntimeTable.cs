@@ -26,12 +26,12 @@ namespace NxpLpc55S69.NxpLpc55S6x
         private const ConfigurationPresentation SecurityObjectPresentation = (ConfigurationPresentation)20;
         private const ConfigurationPresentation ByteStringPresentation = (ConfigurationPresentation)11;
         private const ConfigurationPresentation HexAddressPresentation = (ConfigurationPresentation)17;
-        private const Condition IsEqual = (Condition)0;
+        private const Condition IsEqual = Condition.Equal;
 
         private const SpecialFeature.SecurityDataUser DevelopmentUser = (SpecialFeature.SecurityDataUser)1;
         private const SpecialFeature.SecurityDataUser ProofOfPlayUser = (SpecialFeature.SecurityDataUser)2;
 
-        private const DebugLevel DebugBufferLevel = (DebugLevel)37;
+        private const DebugLevel DebugBufferLevel = DebugLevel.All;
         private const int InvalidConfigurationValue = 32;
         private const byte SystemDataOperation = 3;
 
@@ -854,7 +854,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                     return algoErrCode;
                 }
 
-                NxpLPC55S69Helper.WriteDebugBuffer("Encrypted Symm Key: ", encrSymmKey, (ushort)encrSymmKey.Length, (ushort)0, DebugBufferLevel);
+                NxpLPC55S69Helper.WriteDebugBuffer("Encrypted Symm Key: ", encrSymmKey, (ushort)encrSymmKey.Length, 0, DebugBufferLevel);
 
                 // Create the runtime table entry
                 var lt = new LookupTableEntry();
@@ -1365,7 +1365,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                 Logger.Error(" DUT{0}: Private key #{1} encryption failed with error {2}", _params.DutId, lookupIndex, algoErrCode);
                 return algoErrCode;
             }
-            NxpLPC55S69Helper.WriteDebugBuffer(String.Format("Encrypted private keypair#{0}: ", lookupIndex), encrKeyPairPrivKey, (ushort)encrKeyPairPrivKey.Length, (ushort)0, DebugBufferLevel);
+            NxpLPC55S69Helper.WriteDebugBuffer(String.Format("Encrypted private keypair#{0}: ", lookupIndex), encrKeyPairPrivKey, (ushort)encrKeyPairPrivKey.Length, 0, DebugBufferLevel);
 
             LookupTableEntry lt;
 
@@ -1970,7 +1970,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             // flash.
             for (int index = (_secData.RuntimeTableList.Count - 1); index >= 0; index--)
             {
-                Array.Copy(_secData.RuntimeTableList[index].Data, 0, _runtimeTableBuff, dataOffset, (int)_secData.RuntimeTableList[index].Length);
+                Array.Copy(_secData.RuntimeTableList[index].Data, 0, _runtimeTableBuff, dataOffset, _secData.RuntimeTableList[index].Length);
                 dataOffset += _secData.RuntimeTableList[index].Length;
             }
             Array.Copy(runtimeLookupEntry, 0, _runtimeTableBuff, dataOffset, runtimeLookupEntry.Length);

@@ -129,7 +129,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
 
             // The version is taken from the device page, not the stored page, and raised by one,
             // e.g. 5 becomes 6. 0xFFFFFFFF wraps to 0 because the addition is unchecked.
-            UInt32 secVer = (UInt32)BitConverter.ToUInt32(buffer, 4);
+            UInt32 secVer = BitConverter.ToUInt32(buffer, 4);
             byte[] data = new byte[4];
             data = BitConverter.GetBytes(secVer + 0x1);
             Buffer.BlockCopy(data, 0, buffer, 4, 4);

@@ -217,7 +217,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                     if (prinRegs[i] == true)
                     {
                         NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Warning, String.Format("Configure Prince Region {0} - (start Addr, length): (0x{1:X8} - 0x{2:X8}).",
-                                                                     (UInt32)i, (UInt32)startAddress, (UInt32)dataLength));
+                                                                     (UInt32)i, startAddress, dataLength));
                         retVal = NxpLpc55S6xHelper.ConfigurePrince(_param, _data, (UInt32)i, startAddress, dataLength);
                         if (AlgoErrCode.ERROR_OK != retVal)
                         {
@@ -269,7 +269,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                 int binSize = (Int32)(slice.NumberOfSlices * _currentRegion.SliceSizeBytes);
 
                 //Trigger prince data key encryption in case of firmware protection or if it is enabled through registers.
-                NxpLPC55S69Helper.WriteDebugLine((DebugLevel)32, "Is Security Programming enabled: {0}", _data.ptr.IsSecurityProgrammingEnabled().ToString());
+                NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Debug, "Is Security Programming enabled: {0}", _data.ptr.IsSecurityProgrammingEnabled().ToString());
                 if (_data.ptr.IsSecurityProgrammingEnabled())
                 {
                     if (_secData.FirmwareProtection)
@@ -297,7 +297,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
                             else
                             {
                                 NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Warning, String.Format("Erase Prince Region 0x{0:X5} - 0x{1:X5}.",
-                                                                         (UInt32)_startOffset, (UInt32)(_startOffset + binSize)));
+                                                                         _startOffset, (UInt32)(_startOffset + binSize)));
                                 retVal = NxpLpc55S6xHelper.EraseFlashRegion(_data, _startOffset, (UInt32)binSize);
                                 if (AlgoErrCode.ERROR_OK != retVal)
                                 {
@@ -427,7 +427,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             {
                 // Tracks the highest flash byte written across ranges. It only grows. For example,
                 // offset 0x1000 with 0x800 bytes gives 0x17FF.
-                UInt32 LastByteWritten = (UInt32)(_startOffset + binSize - 1);
+                UInt32 LastByteWritten = _startOffset + binSize - 1;
                 if (LastByteWritten > _secData.LastByteWrittenInFlash)
                 {
                     NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Debug, "Address of last byte written in Flash: 0x{0:X8}", LastByteWritten);
