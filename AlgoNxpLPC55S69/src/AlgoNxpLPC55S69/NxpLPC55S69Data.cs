@@ -52,16 +52,16 @@ namespace AlgoNxpLPC55S69
         public void Init(AlgoNxpLPC55S69 classPtr)
         {
             this.ptr = classPtr;
-            // The 512 passed here matches the CmpaPage and CfpaPage buffer sizes below;
+            // The 512 of SERIAL_PACKET_SUPPORTED_SIZE matches the CmpaPage and CfpaPage buffer sizes below;
             // EnterProgMode later overwrites MaxSerialPacketSize with the size the device reports.
             this.Packetizer = new ISPPacketizer(classPtr.NxpLpc55S69Param.AlgoUartDesignNxpLpc55S69, 
-                5, 5, 512);
+                5, 5, NxpLPC55S69Const.SERIAL_PACKET_SUPPORTED_SIZE);
 
             this.Packetizer.Init(classPtr.DutId);
-            this.UniqueDeviceId = new byte[16];
+            this.UniqueDeviceId = new byte[NxpLPC55S69Const.UUID_LENGTH];
             NxpLPC55S69Helper.Initialize(this.UniqueDeviceId, 0);
 
-            this.SystemDevId = new byte[4];
+            this.SystemDevId = new byte[NxpLPC55S69Const.SYSID_LENGTH];
             NxpLPC55S69Helper.Initialize(this.SystemDevId, 0);
 
             // The expected flash size comes from the algorithm object, not the device;
@@ -71,8 +71,8 @@ namespace AlgoNxpLPC55S69
             this.BootloaderVersion = "K0.0.0";
             this.ProtocolVersion = "P0.0.0";
 
-            this.CmpaPage = new byte[512];
-            this.CfpaPage = new byte[512];
+            this.CmpaPage = new byte[NxpLPC55S69Const.CMPA_PAGE_SIZE];
+            this.CfpaPage = new byte[NxpLPC55S69Const.CFPA_PAGE_SIZE];
         }
 
         /// <summary>

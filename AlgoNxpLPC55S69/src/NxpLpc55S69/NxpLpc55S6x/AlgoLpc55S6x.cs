@@ -180,20 +180,20 @@ namespace NxpLpc55S69.NxpLpc55S6x {
 
          // CMPA
          NxpLpc55S6XCmpa = new NxpLpc55S6xCmpaMemoryRegion("CMPA", CmpaAddress, tempExtras, NxpLpc55S69Param, NxpLpc55S6xSecurityData);
-         NxpLpc55S6XCmpa.BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
-         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCmpa.BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CMPA_PAGE_SIZE, NxpLpc55S69Data));
+         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CMPA_PAGE_SIZE, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CMPA_PAGE_SIZE, NxpLpc55S69Data));
+         NxpLpc55S6XCmpa.Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CMPA_PAGE_SIZE, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
          // The CMPA and CFPA regions share one extras dictionary; code flash gets its own, with
          // the SpecialData flag.
          MemoryRegions.Add(NxpLpc55S6XCmpa);
 
          // CFPA
          NxpLpc55S6XCfpa = new NxpLpc55S6xCfpaMemoryRegion("CFPA", CfpaScratchAddress, tempExtras, NxpLpc55S69Param, NxpLpc55S6xSecurityData);
-         NxpLpc55S6XCfpa.BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
-         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data));
-         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, 512, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCfpa.BlankCheckOperation.Add(new NxpLpc55S6xConfigBlankCheck(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CFPA_PAGE_SIZE, NxpLpc55S69Data));
+         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigWrite(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CFPA_PAGE_SIZE, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
+         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigRead(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CFPA_PAGE_SIZE, NxpLpc55S69Data));
+         NxpLpc55S6XCfpa.Operations.Add(new NxpLpc55S6xConfigVerify(FpgaApiMb3, NxpLpc55S69Param, NxpLPC55S69Const.CFPA_PAGE_SIZE, NxpLpc55S69Data, NxpLpc55S6xSecurityData));
          MemoryRegions.Add(NxpLpc55S6XCfpa);
          
          //******************************************************
