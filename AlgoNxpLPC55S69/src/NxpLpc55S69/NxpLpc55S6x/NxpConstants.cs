@@ -1,3 +1,4 @@
+using AlgoNxpLPC55S69;
 using AlgoNxpLPC55S69.ISPProtocol;
 
 namespace NxpLpc55S69.NxpLpc55S6x
@@ -10,8 +11,8 @@ namespace NxpLpc55S69.NxpLpc55S6x
     {
         public const uint ISPRespSuccess = (uint)GenericStatus.kStatus_Success;
         public const uint PufKeySize16 = AlgoConst.AES_128_LENGTH;
-        public const int CfpaSize512 = 512;
-        public const int CmpaSize512 = 512;
+        public const int CfpaSize512 = (int)NxpLPC55S69Const.CFPA_PAGE_SIZE;
+        public const int CmpaSize512 = (int)NxpLPC55S69Const.CMPA_PAGE_SIZE;
 
         /// <summary>
         /// The public exponent is stored in 3 bytes (65537 = 0x010001).
