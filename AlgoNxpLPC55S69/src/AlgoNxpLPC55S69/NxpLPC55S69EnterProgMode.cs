@@ -121,7 +121,7 @@ namespace AlgoNxpLPC55S69
             }
 
             // Make sure device is in Development State
-            if (responseValues[1] == 0x5AA55AA5)
+            if (responseValues[1] == NxpLPC55S69Const.DEVICE_LIFECYCLE_DEV)
             {
                 NxpLPC55S69Helper.WriteDebugLine(DebugLevel.Debug, String.Format("DUT{0} - Device is in Development lifecycle (0x{1:X8}).", _params.DutId, responseValues[1]));
             }

@@ -45,7 +45,7 @@ namespace AlgoNxpLPC55S69.ISPProtocol
         {
             var status = false;
 
-            if (((address < 0x9DE00) || (address >= 0x20000000) && (address < 0x30000000))
+            if (((address < 0x9DE00) || (address >= NxpLPC55S69Const.MCURAM_OFFSET) && (address < NxpLPC55S69Const.MCURAM_OFFSET + NxpLPC55S69Const.MCURAM_SIZE))
                 && (address % 4 == 0) && (byteCount % 4 == 0))
             {
                 StartAddress = address;

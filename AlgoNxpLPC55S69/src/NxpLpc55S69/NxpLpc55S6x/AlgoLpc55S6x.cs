@@ -629,7 +629,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
                if (NxpLpc55S6xSecurityData.FirmwareProtection) {
                   // When 'Firmware Protection on Chip' is enabled:
                   // - Check that each file is starting at 8K boundry
-                  if ((memRangeOffset % 0x2000) != 0) {
+                  if ((memRangeOffset % NxpLpc55S6xConstants.PRINCE_SUB_REGION_LENGTH) != 0) {
                      // Invalid Offset
                      var message = string.Format("Invalid Offset (0x{0:X8}) for object in Code Flash. When 'Firmware Protection on Chip' is enabled, offset shall be aligned to 8KB (0x2000).", memRangeOffset);
                      errors.Add(new DriverValidationError(ErrorCodes.AlgoConfigError, message));
@@ -667,7 +667,7 @@ namespace NxpLpc55S69.NxpLpc55S6x {
                   }
 
                   // Check that one file is not splitted accross different regions
-                  if ((ImageTypeOptions.EncSignedImage != NxpLpc55S6xSecurityData.ImageType) && ((((uint) MemoryRanges[memRangeIndex].ByteLength) % 0x2000) != 0)) {
+                  if ((ImageTypeOptions.EncSignedImage != NxpLpc55S6xSecurityData.ImageType) && ((((uint) MemoryRanges[memRangeIndex].ByteLength) % NxpLpc55S6xConstants.PRINCE_SUB_REGION_LENGTH) != 0)) {
                      // Invalid configuration
                      var message = string.Format("Invalid length (0x{0:X8}) for object in Code Flash. When 'Firmware Protection on Chip' is enabled, length of object (file) shall be multiple of 8KB (0x2000).", (uint) MemoryRanges[memRangeIndex].ByteLength);
                      errors.Add(new DriverValidationError(ErrorCodes.AlgoConfigError, message));

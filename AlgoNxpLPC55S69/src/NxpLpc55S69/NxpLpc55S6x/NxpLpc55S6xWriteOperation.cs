@@ -73,7 +73,7 @@ namespace NxpLpc55S69.NxpLpc55S6x
             UInt32 currAddr = startAddress;
             // The length is rounded up to whole 8 KiB sectors. For example, 20000 bytes becomes
             // 24576, and anything from 1 to 8192 becomes 8192.
-            UInt32 currDataLength = (dataLength + 8191) / 8192 * 8192;
+            UInt32 currDataLength = (dataLength + NxpLpc55S6xConstants.PRINCE_SUB_REGION_LENGTH - 1) / NxpLpc55S6xConstants.PRINCE_SUB_REGION_LENGTH * NxpLpc55S6xConstants.PRINCE_SUB_REGION_LENGTH;
 
             for (int i = 0; i < regAddr.Count; i++)
             {
