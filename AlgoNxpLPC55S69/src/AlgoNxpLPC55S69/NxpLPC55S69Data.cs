@@ -52,7 +52,7 @@ namespace AlgoNxpLPC55S69
         public void Init(AlgoNxpLPC55S69 classPtr)
         {
             this.ptr = classPtr;
-            // The 512 of SERIAL_PACKET_SUPPORTED_SIZE matches the CmpaPage and CfpaPage buffer sizes below;
+            // SERIAL_PACKET_SUPPORTED_SIZE (512) matches the CmpaPage and CfpaPage buffer sizes below;
             // EnterProgMode later overwrites MaxSerialPacketSize with the size the device reports.
             this.Packetizer = new ISPPacketizer(classPtr.NxpLpc55S69Param.AlgoUartDesignNxpLpc55S69, 
                 5, 5, NxpLPC55S69Const.SERIAL_PACKET_SUPPORTED_SIZE);
